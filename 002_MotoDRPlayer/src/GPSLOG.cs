@@ -1,4 +1,3 @@
-using MsecMeasureLib;
 using System;
 
 namespace Moto_DR_Player

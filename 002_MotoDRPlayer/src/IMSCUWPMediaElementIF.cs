@@ -1,4 +1,3 @@
-using MdatPlayerCore;
 
 namespace Moto_DR_Player
 {

@@ -4,7 +4,6 @@ using System.Windows.Navigation;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using System.Management;
 using System.Windows.Media;
 using System.IO;
 using System.Windows.Threading;

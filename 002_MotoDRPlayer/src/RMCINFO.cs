@@ -1,4 +1,3 @@
-using MsecMeasureLib;
 
 namespace Moto_DR_Player
 {

@@ -1,4 +1,3 @@
-using MdatPlayerCore;
 using System;
 using System.Runtime;
 using System.Runtime.InteropServices;

@@ -6,6 +6,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Moto_DR_Player;
+using Properties = Moto_DR_Player.Properties;
 
 namespace WindowsLayout
 {

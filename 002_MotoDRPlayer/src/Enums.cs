@@ -16,6 +16,10 @@ namespace Moto_DR_Player
 
     public enum FileState{
         Booth = 0, 
+        /// <summary>
+        /// Same value as Booth: the clip has both a front and a rear file.
+        /// </summary>
+        FrontRear = Booth,
         FrontOnly = 1,
         RearOnly = 2,
         IndFrontRear = 3,
@@ -112,6 +116,10 @@ namespace Moto_DR_Player
     public enum SpeedRequest { Up = 0, Normal, Down };
 
     public enum VideoType{ // MoveElementFile type; for SensorSlider display
-        Always = 0, Impact, Manual
+        Always = 0, Impact, Manual,
+        /// <summary>
+        /// No recording kind; such entries get no colour and no slider border.
+        /// </summary>
+        None
     }
 }

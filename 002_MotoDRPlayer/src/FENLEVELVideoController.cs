@@ -970,6 +970,9 @@ namespace Moto_DR_Player
             this.updateThumbnailTime(position);
             this.translatePop.X = posX;
             this.playerPopup.InvalidateVisual();
+            // The offsets below are in play bar coordinates, so the label's popup is placed
+            // relative to the play bar.
+            this.playerPopup.popup.PlacementTarget = MainWindow.main.playBar;
             this.playerPopup.popup.HorizontalOffset = posX + 26;
             this.playerPopup.popup.VerticalOffset = -this.playerPopup.Height - 22 + (this._screenState.Is_Full_Screen_Mode ? 7 : 0);
             this.playerPopup.popup.IsOpen = true;

@@ -206,7 +206,7 @@ namespace Moto_DR_Player
         {
             var attributes = File.GetAttributes(filePath);
 
-            return (attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+            return (attributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly;
         }
 
         public List<string> getData(bool ofFront)

@@ -1,3 +1,4 @@
+using System;
 using Windows.Graphics.Imaging;
 using Windows.Media.Editing;
 using Windows.Storage.Streams;
@@ -13,6 +14,17 @@ namespace Moto_DR_Player
         public IMSCUWPMediaElementIF videoPlayerIF;
         public VideoData video { get; set; }
         public Grid grid;
+
+        protected override void OnInitialized(System.EventArgs e)
+        {
+            base.OnInitialized(e);
+            ChildInternal = Microsoft.Toolkit.Win32.UI.XamlHost.UWPTypeFactory.CreateXamlContentByType("Windows.UI.Xaml.Controls.MediaElement");
+            SetContent();
+            _mediaElement = this.ChildInternal as MediaElement;
+            _mediaElement.CurrentStateChanged += _mediaElement_CurrentStateChanged;
+            _mediaElement.MediaOpened += _mediaElement_MediaOpened;
+            _mediaElement.MediaFailed += _mediaElement_MediaFailed;
+        }
 
         private void _mediaElement_CurrentStateChanged(object sender, RoutedEventArgs e)
         {

@@ -71,6 +71,29 @@ namespace Moto_DR_Player
 
         public event EventHandler LoadDone;
 
+        /// <summary>
+        /// Creates the preview MediaElement as the hosted content and the time label, which sits
+        /// in a popup the controller places over the play bar.
+        /// </summary>
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            ChildInternal = UWPTypeFactory.CreateXamlContentByType("Windows.UI.Xaml.Controls.MediaElement");
+            SetContent();
+            _mediaElement = this.ChildInternal as Windows.UI.Xaml.Controls.MediaElement;
+            _mediaElement.CurrentStateChanged += _mediaElement_CurrentStateChanged;
+            _mediaElement.MediaOpened += _mediaElement_MediaOpened;
+
+            textBlock = new System.Windows.Controls.TextBlock();
+            textBlock.Foreground = Brushes.White;
+            textBlock.Background = Brushes.Black;
+            textBlock.Padding = new Thickness(4, 1, 4, 1);
+            popup = new System.Windows.Controls.Primitives.Popup();
+            popup.Child = textBlock;
+            popup.AllowsTransparency = true;
+            popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
+        }
+
         private void _mediaElement_CurrentStateChanged(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             switch (_mediaElement.CurrentState)

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using static Moto_DR_Player.DraviLor.PanelInfoGrid;
+using static Moto_DR_Player.PanelInfoGrid;
 
 namespace Moto_DR_Player.DraviLor
 {

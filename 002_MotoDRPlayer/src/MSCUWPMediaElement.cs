@@ -21,6 +21,7 @@ namespace Moto_DR_Player
             ChildInternal = Microsoft.Toolkit.Win32.UI.XamlHost.UWPTypeFactory.CreateXamlContentByType("Windows.UI.Xaml.Controls.MediaElement");
             SetContent();
             _mediaElement = this.ChildInternal as MediaElement;
+            _mediaElement.AutoPlay = false;
             _mediaElement.CurrentStateChanged += _mediaElement_CurrentStateChanged;
             _mediaElement.MediaOpened += _mediaElement_MediaOpened;
             _mediaElement.MediaFailed += _mediaElement_MediaFailed;

@@ -81,6 +81,7 @@ namespace Moto_DR_Player
             ChildInternal = UWPTypeFactory.CreateXamlContentByType("Windows.UI.Xaml.Controls.MediaElement");
             SetContent();
             _mediaElement = this.ChildInternal as Windows.UI.Xaml.Controls.MediaElement;
+            _mediaElement.AutoPlay = false;
             _mediaElement.CurrentStateChanged += _mediaElement_CurrentStateChanged;
             _mediaElement.MediaOpened += _mediaElement_MediaOpened;
 

@@ -64,12 +64,20 @@ namespace WeltaLor
             frameCount = gif.GetFrameCount(FrameDimension.Time);
             int PropertyTagFrameDelay = 0x5100;
             PropertyItem item = gif.GetPropertyItem(PropertyTagFrameDelay);
+            // libgdiplus (Mono) gives only the active frame's delay, so each frame is then
+            // selected in turn to read its own.
+            bool perFrame = item.Value.Length < frameCount * 4;
             frameIntervals = new int[frameCount];
             for (int i = 0; i < frameCount; i++)
             {
+                if (perFrame)
+                {
+                    gif.SelectActiveFrame(FrameDimension.Time, i);
+                    item = gif.GetPropertyItem(PropertyTagFrameDelay);
+                }
                 // Delays are stored as 4-byte values, one per frame; each is multiplied by 5 to
                 // get timer milliseconds, so a stored 10 gives 50.
-                frameIntervals[i] = BitConverter.ToInt32(item.Value, i * 4) * 5;
+                frameIntervals[i] = BitConverter.ToInt32(item.Value, perFrame ? 0 : i * 4) * 5;
                 if (frameIntervals[i] == 0)
                 {
                     // A zero delay would fire the timer immediately, so such frames get 90 ms.

@@ -73,6 +73,8 @@ namespace Moto_DR_Player
             // video is done on its grid.
             _controller.ZoomDragFor(_cover.gridMainPlayer, mediaMain, zoomTranslate);
             slider.sliderIF = _controller;
+            // The slider reads the players' video, so it stays off until a day is loaded.
+            slider.TemporaryDisable(true);
 
             mapViewer.EDR_Map_Refresh += MapViewer_EDR_Map_Refresh;
             mapViewer.EDR_Map_Close += delegate { TogglePanel(LayoutManager.ToggleItem.MAP, false); };
@@ -111,11 +113,17 @@ namespace Moto_DR_Player
             reconnectTimer.Start();
         }
 
+        /// <summary>
+        /// The cover and the resize window are owned by this window and close with it; ForceClose
+        /// keeps the cover from turning that into another Close of this window.
+        /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             FullScreen(false);
             layout.save(true);
             Properties.Settings.Default.Save();
+            _cover.ForceClose = true;
+            _overLay.ForceClose = true;
         }
 
         private void Window_Closed(object sender, EventArgs e)
@@ -123,11 +131,7 @@ namespace Moto_DR_Player
             reconnectTimer.Stop();
             _controller.Dispose();
             mapViewer.App_Closed();
-            _cover.ForceClose = true;
-            _cover.Close();
-            _overLay.ForceClose = true;
             _overLay.Close();
-            _resizeWindow.Close();
         }
 
         private void Window_LocationChanged(object sender, EventArgs e)
@@ -541,15 +545,13 @@ namespace Moto_DR_Player
         /// </summary>
         public void LoadVideoFinish()
         {
-            _controller.Reset();
-            _controller.UpdateClipIndex();
             _screenState.AppPlayState = PlayState.STOP;
             slider.TotalItem = _controller.GetTotalSecond();
             slider.ShowColor(_controller.playerMain.video.ListVideo);
-            slider.EnableSlider();
+            slider.TemporaryDisable(false);
+            OnVideoLoaded();
             UpdateSliderPos(0);
             _cover.Sync();
-            OnVideoLoaded();
         }
 
         public void UpdateSliderPos()

@@ -106,16 +106,19 @@ namespace  Moto_DR_Player
             }
         }
 
+        private Microsoft.Web.WebView2.Core.CoreWebView2Environment webViewEnv;
         private async void InitializeBrowser(string url)
         {
             try
             {
                 // Keeps the browser's user data under the user's AppData folder.
                 string myWebView2Folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\MotoDRPlayer";
-                var env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, myWebView2Folder);
+                // The environment is made once: a later call, as after a map language change, must
+                // pass the same one, or EnsureCoreWebView2Async throws.
+                webViewEnv ??= await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, myWebView2Folder);
                 // CoreWebView2 is null until this await completes, so the settings below must come
                 // after it.
-                await webView.EnsureCoreWebView2Async(env);
+                await webView.EnsureCoreWebView2Async(webViewEnv);
                 webView.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;
                 webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled   = false;
                 webView.CoreWebView2.Settings.AreDevToolsEnabled              = false;

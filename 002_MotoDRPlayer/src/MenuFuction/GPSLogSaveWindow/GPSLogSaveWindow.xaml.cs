@@ -339,19 +339,13 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                 return;
             }
 
-            try
+            // Any earlier export thread is stopped and waited for before a new one starts, so two
+            // writers never share trkpt and GPSLG.
+            if (_gpsThread != null)
             {
-                // Any earlier export thread is aborted before a new one starts, so two writers
-                // never share trkpt and GPSLG.
-                if (_gpsThread != null)
-                {
-                    _gpsThread.Abort();
-                    _gpsThread = null;
-                }
-            }
-            catch (Exception ex)
-            {
-                Common.Log(ex.Message);
+                _isThreadStop = true;
+                _gpsThread.Join();
+                _gpsThread = null;
             }
 
             outputFilePath = save.FileName;
@@ -395,6 +389,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                     Common.Log(ex.Message);
                 }
 
+                // A stopped writer leaves the closing to the cancel, so it cannot close a later run.
+                if (_isThreadStop) return;
                 Common.runOnUIThread(() =>
                 {
                     // Success needs both a 0 result and no cancel from the progress window. Either
@@ -436,23 +432,13 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
 
         private void GPSLogProgressWindow_cancelGPS(object sender, EventArgs e)
         {
+            // The writer loops see the flag at the next clip and return.
             _isThreadStop = true;
             try
             {
-                if (_gpsThread != null)
-                {
-                    _gpsThread.Abort();
-                }
-            }
-            catch (Exception ex)
-            {
-                Common.Log(ex.Message);
-            }
-            try
-            {
                 Common.Log(string.Format("User cancel, remove file"));
-                // The file is deleted now and again after 1.5 s. The aborted thread may still hold
-                // the handle, or it may recreate the file.
+                // The file is deleted now and again after 1.5 s. The stopping writer may still hold
+                // the handle.
                 Task.Delay(1500).ContinueWith(t =>
                 {
                     try

@@ -87,9 +87,9 @@ namespace Moto_DR_Player
             full_file_name = clone.full_file_name;
             FullFilePath = clone.FullFilePath;
             chk = data.chk;
-            // The colour comes from Select rather than being copied. None gives the menu bar
-            // brush, Impact gives red, and Always and Manual give green.
-            if (Select == VideoType.None)
+            // The colour comes from Select rather than being copied, as FolderAnalyze_Level4 gives
+            // it: Always and None give the menu bar brush, Impact gives red, and Manual gives green.
+            if (Select == VideoType.Always || Select == VideoType.None)
                 ForeCcolor = SystemColors.MenuBarBrush;
             else if (Select == VideoType.Impact)
                 ForeCcolor = new SolidColorBrush(Color.FromRgb(255, 0, 0));

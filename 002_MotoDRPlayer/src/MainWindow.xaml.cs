@@ -603,6 +603,7 @@ namespace Moto_DR_Player
         private void MapViewer_EDR_Map_Refresh(object sender, EventArgs e)
         {
             mapViewer.WebBorwserRefresh();
+            MapRefeed();
         }
     }
 }

@@ -82,6 +82,7 @@ namespace Moto_DR_Player
                     catch (Exception ex)
                     {
                         Common.Log("Build err clip " + ex.Message);
+                        videoDataIF.MergeFileBroken(mevideo.Item);
                     }
                 }
                 if (media_clip != null)

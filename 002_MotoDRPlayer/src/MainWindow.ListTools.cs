@@ -36,7 +36,7 @@ namespace Moto_DR_Player
         }
 
         /// <summary>
-        /// Nothing sets the lock state when a folder is read, so it is read from the files here:
+        /// The lock state is read from the files, when a folder is read and before a mode:
         /// ReadOnly when any of the clip's files is read-only, IsAllFileTimeLock when all are.
         /// </summary>
         private static void ReadLockState(ListData item)
@@ -200,6 +200,9 @@ namespace Moto_DR_Player
                 Common.runOnUIThread(() =>
                 {
                     RemoveClips(deleted);
+                    // The day indexes may have moved, so no day stays chosen.
+                    typeDay = new int[] { -1, -1, -1 };
+                    ShowType();
                     RestoreChecks();
                     progress.FileDelete_ProgressClose();
                     progress.Close();
@@ -312,8 +315,10 @@ namespace Moto_DR_Player
         {
             _controller.Stop();
             _controller.cleanUP();
+            mediaMain._mediaElement.Source = null;
+            mediaSub._mediaElement.Source = null;
             slider.TotalItem = 0;
-            slider.DisableSlider();
+            slider.TemporaryDisable(true);
             txtTime.Text = "00:00:00 / 00:00:00";
             _screenState.AppPlayState = PlayState.START_UP;
         }

@@ -95,6 +95,11 @@ namespace Moto_DR_Player
             }
             select.FolderAnalyze_Level6();
             pS.CloneList();
+            foreach (ListData clip in AllClips())
+            {
+                ReadLockState(clip);
+                clip.IsLockIconVisible = clip.ReadOnly;
+            }
             progress.FileRead_ProgressClose();
             IsEnabled = true;
             if (broken.Count + wrong.Count > 0)

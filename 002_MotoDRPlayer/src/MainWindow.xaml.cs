@@ -322,40 +322,26 @@ namespace Moto_DR_Player
             _cover.Sync();
         }
 
-        private void defaultTop_SizeChanged(object sender, SizeChangedEventArgs e)
+        /// <summary>
+        /// SizeChanged of every layout's first and last area; only the current layout's areas
+        /// report to it, the first as top_sized and the last as bot_sized.
+        /// </summary>
+        private void Area_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (layoutIndex == 0) layout?.top_sized();
-            _cover?.Sync();
-        }
-
-        private void defaultBottom_SizeChanged(object sender, SizeChangedEventArgs e)
-        {
-            if (layoutIndex == 0) layout?.bot_sized();
-            _cover?.Sync();
-        }
-
-        private void horizontalTop_SizeChanged(object sender, SizeChangedEventArgs e)
-        {
-            if (layoutIndex == 1) layout?.top_sized();
-            _cover?.Sync();
-        }
-
-        private void horizontalBottom_SizeChanged(object sender, SizeChangedEventArgs e)
-        {
-            if (layoutIndex == 1) layout?.bot_sized();
-            _cover?.Sync();
-        }
-
-        private void verticalLeft_SizeChanged(object sender, SizeChangedEventArgs e)
-        {
-            if (layoutIndex == 2) layout?.top_sized();
-            _cover?.Sync();
-        }
-
-        private void verticalRight_SizeChanged(object sender, SizeChangedEventArgs e)
-        {
-            if (layoutIndex == 2) layout?.bot_sized();
-            _cover?.Sync();
+            if (layout == null)
+            {
+                return;
+            }
+            UIElement[] areas = layoutAreas[layoutIndex];
+            if (sender == areas[0])
+            {
+                layout.top_sized();
+            }
+            else if (sender == areas[2])
+            {
+                layout.bot_sized();
+            }
+            _cover.Sync();
         }
 
         private void verticalList_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -410,8 +410,8 @@ namespace  Moto_DR_Player
                     System.Action action = async delegate ()
                     {
 
-                        longitudeTB.Text  = Moto_DR_Player.Properties.Resources.longitude + ":N" + latitude.ToString("F5");
-                        latitudeTB.Text   = Moto_DR_Player.Properties.Resources.latitude + ":E" + longitude.ToString("F5");
+                        longitudeTB.Text  = Moto_DR_Player.Properties.Resources.latitude + ":N" + latitude.ToString("F5");
+                        latitudeTB.Text   = Moto_DR_Player.Properties.Resources.longitude + ":E" + longitude.ToString("F5");
 
 
                         // Map Jump

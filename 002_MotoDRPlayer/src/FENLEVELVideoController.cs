@@ -657,7 +657,7 @@ namespace Moto_DR_Player
                 TimeSpan timeSpan = currentMainPlayer._mediaElement.Position;
                 var bytesFrame = await currentMainPlayer.GetFrame(timeSpan);
                 var bitmap = Common.ImageFromRawBgraArray(bytesFrame, currentMainPlayer.video.frameSize.Width, currentMainPlayer.video.frameSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                bitmap.Save(dlg.FileName);
+                bitmap.Save(dlg.FileName, ImageFormat.Jpeg);
 
                 Settings.Default.SnapFolder = System.IO.Path.GetDirectoryName(dlg.FileName);
 

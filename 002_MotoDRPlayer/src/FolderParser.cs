@@ -219,12 +219,12 @@ namespace Moto_DR_Player
             }
             return ret;
         }
-        public List<string> getData(FolderKind folderKind, bool ofFront)
+        public List<string> getData(FolderKind folderKind, bool isFrontFile)
         {
             var ret = new List<string>();
             foreach (var data in file_paths)
             {
-                if (data.real_FolderKind == folderKind && data.isFront == ofFront)
+                if (data.real_FolderKind == folderKind && data.isFront == isFrontFile)
                     ret.Add(data.path);
             }
             return ret;

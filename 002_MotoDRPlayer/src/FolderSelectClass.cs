@@ -139,12 +139,12 @@ namespace Moto_DR_Player
             ManualF_FullFilePath = new List<PathItem>();
             ManualR_FullFilePath = new List<PathItem>();
 
-            A_NormalF = parser.getData(FolderParser.FolderKind.NormalFolder, ofFront: true);
-            A_NormalR = parser.getData(FolderParser.FolderKind.NormalFolder, ofFront: false);
-            A_ImpactF = parser.getData(FolderParser.FolderKind.EventFolder, ofFront: true);
-            A_ImpactR = parser.getData(FolderParser.FolderKind.EventFolder, ofFront: false);
-            A_ManualF = parser.getData(FolderParser.FolderKind.ManualFolder, ofFront: true);
-            A_ManualR = parser.getData(FolderParser.FolderKind.ManualFolder, ofFront: false);
+            A_NormalF = parser.getData(FolderParser.FolderKind.NormalFolder, isFrontFile: true);
+            A_NormalR = parser.getData(FolderParser.FolderKind.NormalFolder, isFrontFile: false);
+            A_ImpactF = parser.getData(FolderParser.FolderKind.EventFolder, isFrontFile: true);
+            A_ImpactR = parser.getData(FolderParser.FolderKind.EventFolder, isFrontFile: false);
+            A_ManualF = parser.getData(FolderParser.FolderKind.ManualFolder, isFrontFile: true);
+            A_ManualR = parser.getData(FolderParser.FolderKind.ManualFolder, isFrontFile: false);
             #endregion
 
 

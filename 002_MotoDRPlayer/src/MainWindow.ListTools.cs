@@ -110,7 +110,7 @@ namespace Moto_DR_Player
                 {
                     if (isLock)
                     {
-                        MessageBox.Show(this, "The card is write-protected, so the files cannot be locked or unlocked.", Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show(this, Properties.Resources.FileLock_WriteProtected, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
                     foreach (ListData item in AllClips())
@@ -213,35 +213,32 @@ namespace Moto_DR_Player
         }
 
         /// <summary>
-        /// Takes deleted clips out of their type's lists. A day left with no clip leaves the day
-        /// list, and the days and clips after it move up one index.
+        /// Takes every row of the deleted files out of each type's lists: an event or manual clip
+        /// also stands in the Normal list. A day left with no clip leaves its type's day list, and
+        /// the days and clips after it move up one index.
         /// </summary>
-        private static void RemoveClips(List<ListData> deleted)
+        private void RemoveClips(List<ListData> deleted)
         {
-            SingletonClass pS = SingletonClass.GetInstance();
-            foreach (ListData item in deleted)
+            HashSet<string> files = new HashSet<string>(deleted.SelectMany(ClipFiles), StringComparer.OrdinalIgnoreCase);
+            foreach (VideoType type in new[] { VideoType.Always, VideoType.Impact, VideoType.Manual })
             {
-                ObservableCollection<ListData> all, filtered, dates;
-                switch (item.Select)
+                ObservableCollection<ListData> all = ClipList(type, true), filtered = ClipList(type, false), dates = DateList(type);
+                List<ListData> rows = all.Where(c => ClipFiles(c).Any(files.Contains)).ToList();
+                foreach (ListData item in rows)
                 {
-                    case VideoType.Impact:
-                        all = pS.Impact_Time_Video_All; filtered = pS.Impact_Time_Video_Filtered; dates = pS.Impact_Date_VideoFile;
-                        break;
-                    case VideoType.Manual:
-                        all = pS.Manual_Time_Video_All; filtered = pS.Manual_Time_Video_Filtered; dates = pS.Manual_Date_VideoFile;
-                        break;
-                    default:
-                        all = pS.Always_Time_Video_All; filtered = pS.Always_Time_Video_Filtered; dates = pS.Always_Date_VideoFile;
-                        break;
+                    all.Remove(item);
+                    filtered.Remove(item);
                 }
-                all.Remove(item);
-                filtered.Remove(item);
-                if (!all.Any(c => c.RecIndex == item.RecIndex))
+                // From the last day down, so the days still to check keep their index.
+                foreach (int day in rows.Select(c => c.RecIndex).Distinct().OrderByDescending(d => d).ToList())
                 {
-                    dates.RemoveAt(item.RecIndex);
-                    foreach (ListData later in dates.Concat(all).Where(c => c.RecIndex > item.RecIndex))
+                    if (!all.Any(c => c.RecIndex == day))
                     {
-                        later.RecIndex--;
+                        dates.RemoveAt(day);
+                        foreach (ListData later in dates.Concat(all).Where(c => c.RecIndex > day))
+                        {
+                            later.RecIndex--;
+                        }
                     }
                 }
             }
@@ -291,9 +288,9 @@ namespace Moto_DR_Player
                 }
                 Common.runOnUIThread(() =>
                 {
-                    // chk follows the files, so a clip left unchanged by an error or a cancel shows
-                    // its real state.
-                    foreach (ListData item in items)
+                    // chk follows the files, so a clip left unchanged by an error or a cancel, and
+                    // the other row of the same files, show their real state.
+                    foreach (ListData item in AllClips())
                     {
                         ReadLockState(item);
                         item.chk = item.IsAllFileTimeLock;
@@ -357,12 +354,12 @@ namespace Moto_DR_Player
         }
 
         /// <summary>
-        /// Copies the checked clips' files to a folder the user picks, on a worker thread. A
-        /// cancel from the progress window stops it after the current file.
+        /// Copies the files of the clips selected in the clip list to a folder the user picks, on
+        /// a worker thread. A cancel from the progress window stops it after the current file.
         /// </summary>
         private void MnBackUp_Click(object sender, RoutedEventArgs e)
         {
-            List<string> files = AllClips().Where(c => c.chk == true).SelectMany(ClipFiles).ToList();
+            List<string> files = listVideo.SelectedItems.Cast<ListData>().SelectMany(ClipFiles).ToList();
             if (files.Count == 0)
             {
                 return;

@@ -6,7 +6,7 @@ namespace Moto_DR_Player
 {
     /// <summary>
     /// The menu windows: GPS log, combining videos, camera settings, about, sensor guide, and the
-    /// speed unit and map language settings.
+    /// map language setting.
     /// </summary>
     public partial class MainWindow
     {
@@ -46,8 +46,8 @@ namespace Moto_DR_Player
         }
 
         /// <summary>
-        /// FENLEVEL_DVR_SETTINGS.ini is read and written beside the data folder; with no folder the
-        /// window shows the defaults.
+        /// FENLEVEL_DVR_SETTINGS.ini is read and written beside the data folder, so the item is
+        /// enabled once a folder is loaded.
         /// </summary>
         private void MnSetting_Click(object sender, RoutedEventArgs e)
         {
@@ -78,15 +78,6 @@ namespace Moto_DR_Player
         }
 
         /// <summary>
-        /// The speed panel's unit box stores the setting and redraws the speed in the new unit.
-        /// </summary>
-        private void SpeedUnit_Click(object sender, RoutedEventArgs e)
-        {
-            speedViewer.SpeedUnitCombobox.SelectedIndex = int.Parse((string)((FrameworkElement)sender).Tag);
-            Properties.Settings.Default.Save();
-        }
-
-        /// <summary>
         /// The map page is chosen by language when navigating, so the map is navigated again.
         /// </summary>
         private void MapLanguage_Click(object sender, RoutedEventArgs e)
@@ -94,21 +85,11 @@ namespace Moto_DR_Player
             Properties.Settings.Default.LANGUAGE = (string)((FrameworkElement)sender).Tag;
             Properties.Settings.Default.Save();
             mapViewer.navigateStart();
-        }
-
-        /// <summary>
-        /// The speed panel can change the unit too, so the ticks are set each time the menu opens.
-        /// </summary>
-        private void SettingMenu_SubmenuOpened(object sender, RoutedEventArgs e)
-        {
             UpdateSettingMenu();
         }
 
         partial void UpdateSettingMenu()
         {
-            // The speed panel shows km/h for a stored unit outside 0..1.
-            menuKmh.IsChecked = Properties.Settings.Default.SpeedUnit != 1;
-            menuMph.IsChecked = Properties.Settings.Default.SpeedUnit == 1;
             menuLangAuto.IsChecked = Properties.Settings.Default.LANGUAGE == "";
             menuLangJa.IsChecked = Properties.Settings.Default.LANGUAGE == "ja-JP";
             menuLangEn.IsChecked = Properties.Settings.Default.LANGUAGE == "en-US";

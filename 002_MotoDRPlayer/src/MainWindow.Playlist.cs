@@ -212,19 +212,21 @@ namespace Moto_DR_Player
             VideoGroup group = new VideoGroup { Front = new VideoData { IsFrontVideo = true }, Rear = new VideoData(), VideoListboxInfo = day };
             loadingGroup = group;
             bool hasRear = false;
-            foreach (ListData clip in clips)
+            foreach (ListData clip in clips.ToList())
             {
                 FolderParser.FileParseInfo front = await ClipInfo(clip, true);
                 FolderParser.FileParseInfo rear = await ClipInfo(clip, false);
+                // A day chosen meanwhile has taken over the lists; this load gives way.
+                if (group != loadingGroup)
+                {
+                    return;
+                }
                 group.Front.ListVideo.Add(ClipVideo(clip, front ?? rear, front == null));
                 group.Rear.ListVideo.Add(ClipVideo(clip, rear ?? front, rear == null));
                 hasRear |= rear != null;
             }
-            if (group == loadingGroup)
-            {
-                _screenState.IsFrontRearVideo = hasRear;
-                group.MergeVideo(this);
-            }
+            _screenState.IsFrontRearVideo = hasRear;
+            group.MergeVideo(this);
         }
 
         /// <summary>

@@ -59,6 +59,10 @@ namespace Moto_DR_Player
             _screenState.UpdateState();
 
             _cover = new WhiteLineCover(this);
+            // Same resize mode, so that both windows maximise to the same place.
+            _cover.ResizeMode = ResizeMode;
+            // A layout pass may move the videos without a size change of this window.
+            LayoutUpdated += delegate { if (IsLoaded) _cover.Sync(); };
             _overLay = new FENLEVELOverLay(this);
             _resizeWindow = new FENLEVELResizeWindow(this, _overLay);
 
@@ -319,7 +323,6 @@ namespace Moto_DR_Player
                 layout.bot_sized();
                 (layout as UILayoutVertical)?.list_sized();
             }
-            _cover.Sync();
         }
 
         /// <summary>
@@ -341,7 +344,6 @@ namespace Moto_DR_Player
             {
                 layout.bot_sized();
             }
-            _cover.Sync();
         }
 
         private void verticalList_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -362,7 +364,6 @@ namespace Moto_DR_Player
         {
             FullScreen(false);
             layout.reset();
-            _cover.Sync();
         }
 
         /// <summary>
@@ -374,7 +375,6 @@ namespace Moto_DR_Player
             _screenState.IsSubVisible = menuSub.IsChecked = btnSUB.Visibility == Visibility.Visible;
             _screenState.IsSpeedVisible = menuSpeed.IsChecked = btnSPEED.Visibility == Visibility.Visible;
             _screenState.IsGraphVisible = menuGraph.IsChecked = btnGRAPH.Visibility == Visibility.Visible;
-            _cover.Sync();
         }
 
         private void TogglePanel(LayoutManager.ToggleItem item, bool visible)
@@ -404,18 +404,20 @@ namespace Moto_DR_Player
             {
                 layout.full_screen();
                 mainMenu.Visibility = Visibility.Collapsed;
-                WindowStyle = WindowStyle.None;
                 WindowState = WindowState.Maximized;
             }
             else
             {
                 layout.unfull_screen();
                 mainMenu.Visibility = Visibility.Visible;
-                WindowStyle = WindowStyle.SingleBorderWindow;
                 WindowState = WindowState.Normal;
             }
-            _screenState.Is_Full_Screen_Mode = full;
             slider.FullScreen(full);
+            // The layout pass gives the sizes the window now shows, for the layout's save; going
+            // full, the cover syncs to them on LayoutUpdated before it stops following.
+            UpdateLayout();
+            _screenState.Is_Full_Screen_Mode = full;
+            _cover.Sync();
         }
 
         private void Screen_Click(object sender, RoutedEventArgs e)
@@ -426,6 +428,22 @@ namespace Moto_DR_Player
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        private void Minimize_Click(object sender, RoutedEventArgs e)
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        /// <summary>
+        /// The window has no title bar: the empty part of the menu bar moves it.
+        /// </summary>
+        private void mainMenu_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.Source == mainMenu)
+            {
+                DragMove();
+            }
         }
 
         #endregion
@@ -471,7 +489,8 @@ namespace Moto_DR_Player
 
         private void Speed_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (_controller == null || e.NewValue == _screenState.Speed)
+            // Setting Minimum inside InitializeComponent raises this before the players are joined.
+            if (_controller.playerMain == null || e.NewValue == _screenState.Speed)
             {
                 return;
             }
@@ -506,7 +525,6 @@ namespace Moto_DR_Player
             _controller.Swap();
             _controller.SetMainPlayerTo(inMain);
             _controller.ZoomDragFor(_cover.gridMainPlayer, inMain, zoomTranslate);
-            _cover.Sync();
         }
 
         private void Loupe_Click(object sender, RoutedEventArgs e)
@@ -537,7 +555,6 @@ namespace Moto_DR_Player
             slider.TemporaryDisable(false);
             OnVideoLoaded();
             UpdateSliderPos(0);
-            _cover.Sync();
         }
 
         public void UpdateSliderPos()
@@ -582,7 +599,7 @@ namespace Moto_DR_Player
         partial void OnVideoPosition();
 
         /// <summary>
-        /// Filled in by the menu: ticks the speed unit and map language settings.
+        /// Filled in by the menu: ticks the map language setting.
         /// </summary>
         partial void UpdateSettingMenu();
 

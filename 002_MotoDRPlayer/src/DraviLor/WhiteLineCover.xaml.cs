@@ -134,7 +134,9 @@ namespace Moto_DR_Player.DraviLor
                 result12 = grid_sub.TransformToAncestor(main).Transform(new Point(0, 0));
                 Canvas.SetLeft(gridSubPlayer, result12.X);
                 Canvas.SetTop(gridSubPlayer, result12.Y);
-                gridSubPlayer.Visibility = grid_sub.Visibility;
+                // The layouts hide the SUB panel around the grid, so the grid's own Visibility
+                // stays Visible.
+                gridSubPlayer.Visibility = grid_sub.IsVisible ? Visibility.Visible : Visibility.Hidden;
                 // Width rounded up so a fractional width does not leave a one-pixel gap at the sub
                 // area's edge.
                 gridSubPlayer.Width = Math.Ceiling(mediaElement.ActualWidth);

@@ -123,6 +123,15 @@ namespace Moto_DR_Player.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The card is write-protected, so the files cannot be locked or unlocked..
+        /// </summary>
+        public static string FileLock_WriteProtected {
+            get {
+                return ResourceManager.GetString("FileLock_WriteProtected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Reading the folder (step {0} of {1}).
         /// </summary>
         public static string FileRead_Msg {

@@ -438,7 +438,7 @@ namespace Moto_DR_Player
         /// <summary>
         /// The window has no title bar: the empty part of the menu bar moves it.
         /// </summary>
-        private void mainMenu_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void mainMenu_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (e.Source == mainMenu)
             {

@@ -14,7 +14,7 @@ namespace WeltaLor
         private int loop;
         private IntPtr timerPtr;
         private static object locker = new object();
-        public static WaitOrTimerDelegate UpdateFn;
+        public WaitOrTimerDelegate UpdateFn;
 
         public delegate void WaitOrTimerDelegate(IntPtr lpParameter, bool TimerOrWaitFired);
         public enum ExecuteFlags : int
@@ -75,9 +75,9 @@ namespace WeltaLor
                     gif.SelectActiveFrame(FrameDimension.Time, i);
                     item = gif.GetPropertyItem(PropertyTagFrameDelay);
                 }
-                // Delays are stored as 4-byte values, one per frame; each is multiplied by 5 to
-                // get timer milliseconds, so a stored 10 gives 50.
-                frameIntervals[i] = BitConverter.ToInt32(item.Value, perFrame ? 0 : i * 4) * 5;
+                // Delays are stored as 4-byte values in hundredths of a second, one per frame; each
+                // is multiplied by 10 to get timer milliseconds, so a stored 10 gives 100.
+                frameIntervals[i] = BitConverter.ToInt32(item.Value, perFrame ? 0 : i * 4) * 10;
                 if (frameIntervals[i] == 0)
                 {
                     // A zero delay would fire the timer immediately, so such frames get 90 ms.
@@ -141,9 +141,12 @@ namespace WeltaLor
                     // Wrapping to frame 0 a second time means two full passes have played.
                     if (loop == 2)
                     {
-                        gif.Dispose();
-                        gif = null;
-                        CleanUp();
+                        lock (locker)
+                        {
+                            gif.Dispose();
+                            gif = null;
+                            CleanUp();
+                        }
                         AnimeCompleted?.Invoke(this, null);
                         return;
                     }
@@ -157,6 +160,9 @@ namespace WeltaLor
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                // Rescheduled all the same, so one failed frame does not stop the animation.
+                int[] intervals = frameIntervals;
+                if (intervals != null) ChangeTimerQueueTimer(IntPtr.Zero, timerPtr, (uint)(intervals[currentFrame]), 100000);
             }
         }
 

@@ -10,9 +10,9 @@ namespace WeltaLor.Tests
 {
     public class FENLEVEL_GIFAnimatorTests
     {
-        // Stored delays of the three frames; InitImage makes them 50, 90 (zero delay) and 100 ms.
+        // Stored delays of the three frames; InitImage makes them 100, 90 (zero delay) and 200 ms.
         private static readonly ushort[] Delays = { 10, 0, 20 };
-        private static readonly int[] Intervals = { 50, 90, 100 };
+        private static readonly int[] Intervals = { 100, 90, 200 };
 
         /// <summary>
         /// A 1x1 animated GIF, one frame per delay. The NETSCAPE2.0 loop block makes libgdiplus
@@ -62,10 +62,27 @@ namespace WeltaLor.Tests
             animator.StartAnimate();
 
             Assert.True(done.Wait(5000));
-            // Two passes take twice the frames' intervals (480 ms); a third would reach 720 ms.
-            Assert.InRange(watch.ElapsedMilliseconds, 2 * 240 - 10, 3 * 240 - 1);
+            // Two passes take twice the frames' intervals (780 ms); a third would reach 1170 ms.
+            Assert.InRange(watch.ElapsedMilliseconds, 2 * 390 - 10, 3 * 390 - 1);
             Thread.Sleep(500);
             Assert.Equal(1, completed);
+        }
+
+        [Fact]
+        public void A_second_animator_leaves_the_first_ones_timer_running()
+        {
+            FENLEVEL_GIFAnimator first = new FENLEVEL_GIFAnimator();
+            first.InitImage(MakeGif(Delays));
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            first.AnimeCompleted += (s, e) => done.Set();
+            first.StartAnimate();
+
+            new FENLEVEL_GIFAnimator();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.True(done.Wait(5000));
+            GC.KeepAlive(first);
         }
     }
 }

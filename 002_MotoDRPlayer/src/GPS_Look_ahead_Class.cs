@@ -259,17 +259,18 @@ namespace Moto_DR_Player
                             Marshal.StructureToPtr(gpsLog, h.AddrOfPinnedObject(), false);
                             h.Free();
 
-                            FileStream fsOut_ch = new FileStream(logFilepath_ch, FileMode.Create);
-                            BinaryWriter bwOut_ch = new BinaryWriter(fsOut_ch);
+                            using FileStream fsOut_ch = new FileStream(logFilepath_ch, FileMode.Create);
+                            using BinaryWriter bwOut_ch = new BinaryWriter(fsOut_ch);
 
-                            FileStream fsIn = new FileStream(logFilepath, FileMode.Open);
-                            BinaryReader bwIn = new BinaryReader(fsIn);
+                            using FileStream fsIn = new FileStream(logFilepath, FileMode.Open);
+                            using BinaryReader bwIn = new BinaryReader(fsIn);
 
                             // end_pos counts whole records, and start_pos is the first of the last
-                            // 65536. The reader starts at offset 0, not at start_pos, so the loop
-                            // copies the first 65536 records of the file.
+                            // 65536. The reader starts at start_pos, so the loop copies the last
+                            // 65536 records of the file.
                             int end_pos = (int)fi.Length / log_byte;
                             int start_pos = end_pos - (m_GPSTraceMask + 1);
+                            fsIn.Seek((long)start_pos * log_byte, SeekOrigin.Begin);
                             for (int i = start_pos; i < start_pos + (m_GPSTraceMask + 1); i++)
                             {
                                 bwIn.Read(bin, 0, (int)(byte_cnt));
@@ -298,8 +299,8 @@ namespace Moto_DR_Player
                             //差分のバイト数がlog_byte で余っている数
                             long plus_byte_cnt = ((m_GPSTraceMask + 1) * log_byte - fi.Length) / log_byte;
 
-                            FileStream fsOut_ch = new FileStream(logFilepath, FileMode.Append);
-                            BinaryWriter bwOut_ch = new BinaryWriter(fsOut_ch);
+                            using FileStream fsOut_ch = new FileStream(logFilepath, FileMode.Append);
+                            using BinaryWriter bwOut_ch = new BinaryWriter(fsOut_ch);
 
                             for (int i = 0; i < (int)plus_byte_cnt; i++)
                             {
@@ -313,8 +314,8 @@ namespace Moto_DR_Player
                 }
                 else
                 {
-                    FileStream fsOut = new FileStream(logFilepath, FileMode.Create);
-                    BinaryWriter bwOut = new BinaryWriter(fsOut);
+                    using FileStream fsOut = new FileStream(logFilepath, FileMode.Create);
+                    using BinaryWriter bwOut = new BinaryWriter(fsOut);
 
                     int byte_cnt = Marshal.SizeOf(gpsLog);
                     Byte[] bin = new Byte[(byte_cnt)];
@@ -335,6 +336,7 @@ namespace Moto_DR_Player
             }
             catch (System.Exception ex)
             {
+                Common.Log("Reset_GPSTrace " + ex.Message);
             }
         }
 
@@ -595,7 +597,6 @@ namespace Moto_DR_Player
                             int e = fileIndex;
 
                             e = e * 45 + 70;
-                            int updIndex = e;
                             ret = GpsSensorData_Get(sTargetMovie, fileIndex, ref e, ref m_Hour, ref m_Minute, ref m_Second);
                             if (ret == 0)
                             {
@@ -604,10 +605,9 @@ namespace Moto_DR_Player
 
                                 if (fileIndex >= m_PlayLast_Index)
                                 {
-                                    // The tail is cleared from the end of the written data to 70
-                                    // slots past this file's start. If more than 70 entries were
-                                    // written, e is past updIndex+70 and nothing is cleared.
-                                    GpsSensor_Clear(e, updIndex + 70, m_Hour, m_Minute, m_Second);
+                                    // As in ExecuteStart, the 71 slots from the end of the written
+                                    // data are filled with advancing times.
+                                    GpsSensor_Clear(e, e + 70, m_Hour, m_Minute, m_Second);
                                     executeCount = 0;
                                     ret = 0;
                                     break;
@@ -973,11 +973,11 @@ namespace Moto_DR_Player
                             int gpsYUS = Second;
 
                             // The entry count is capped to the whole seconds of video, duration /
-                            // timescale. For example, 90000/1000 gives 90. A zero timescale makes
-                            // this division produce an out-of-range value.
+                            // timescale. For example, 90000/1000 gives 90. A zero timescale (no
+                            // header read) leaves the count uncapped.
                             int movietime = (int)System.Math.Floor((double)m_Duration / (double)m_Timescale);
 
-                            if ((movietime + 1) <= indexCount)
+                            if (m_Timescale != 0 && (movietime + 1) <= indexCount)
                             {
                                 indexCount = movietime;
                             }
@@ -1065,9 +1065,9 @@ namespace Moto_DR_Player
                                 m_GPS_SENSOR_DATA.GPS[index + i].Sensor_Data.z = gSensorZ;
 
                                 // The stored hour is the filename hour minus 9, wrapping below 0
-                                // to hour + 15. For example, 03 becomes 18. The text label keeps
-                                // the unshifted time.
-                                if (gpsYUP > 9)
+                                // to hour + 15. For example, 03 becomes 18 and 09 becomes 0. The
+                                // text label keeps the unshifted time.
+                                if (gpsYUP >= 9)
                                 {
                                     m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Hour = gpsYUP - 9;
                                 }
@@ -1152,8 +1152,8 @@ namespace Moto_DR_Player
             }
             if (Hour < 0)
             {
-                // Below zero, the hour wraps to 11, not 23.
-                Hour = 12 - 1;
+                // Below zero, the hour wraps to 23.
+                Hour = 24 - 1;
             }
 
         }

@@ -207,6 +207,7 @@ namespace Moto_DR_Player
             try
             {
                 _drag_out_of_length = false;
+                _isDraggingSlider = false;
                 _positionToPlayAtStopState = TimeSpan.FromSeconds(0);
                 _videoNeedStopAt = TimeSpan.MaxValue;
                 this._load_done_counter = 0;
@@ -278,7 +279,7 @@ namespace Moto_DR_Player
 
         public void Play()
         {
-            if (this.playerMain.Visibility == Visibility.Hidden)
+            if (this.playerMain.Visibility != Visibility.Visible)
             {
                 this.playerMain.Visibility = Visibility.Visible;
                 this.playerSub.Visibility = Visibility.Visible;
@@ -656,7 +657,7 @@ namespace Moto_DR_Player
             {
                 TimeSpan timeSpan = currentMainPlayer._mediaElement.Position;
                 var bytesFrame = await currentMainPlayer.GetFrame(timeSpan);
-                var bitmap = Common.ImageFromRawBgraArray(bytesFrame, currentMainPlayer.video.frameSize.Width, currentMainPlayer.video.frameSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                using var bitmap = Common.ImageFromRawBgraArray(bytesFrame, currentMainPlayer.video.frameSize.Width, currentMainPlayer.video.frameSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 bitmap.Save(dlg.FileName, ImageFormat.Jpeg);
 
                 Settings.Default.SnapFolder = System.IO.Path.GetDirectoryName(dlg.FileName);
@@ -837,6 +838,8 @@ namespace Moto_DR_Player
             this._videoNeedStopAt = TimeSpan.MaxValue;
             if (this._screenState.AppPlayState == PlayState.PLAY)
             {
+                // Set before the pause, so MSCUWPMediaElement_Paused leaves the app state alone.
+                this._isDraggingSlider = true;
                 this.Pause();
                 this.PauseListenPosition();
             }
@@ -963,7 +966,7 @@ namespace Moto_DR_Player
             }
 
 
-            if (this.playerPopup.Visibility == Visibility.Hidden)
+            if (this.playerPopup.Visibility != Visibility.Visible)
                 this.playerPopup.Visibility = Visibility.Visible;
             this.playerPopup.Position = position;
             playerPopup._mediaElement.put_Position(position);

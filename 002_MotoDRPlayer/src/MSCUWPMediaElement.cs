@@ -249,24 +249,30 @@ namespace Moto_DR_Player
             // gives 8,294,400 bytes.
             image = await video.Composite.GetThumbnailAsync(time, video.frameSize.Width, video.frameSize.Height, VideoFramePrecision.NearestFrame);
 
-            decoder = await BitmapDecoder.CreateAsync(image);
-            transform = new BitmapTransform()
+            try
             {
-                ScaledWidth = System.Convert.ToUInt32(video.frameSize.Width),
-                ScaledHeight = System.Convert.ToUInt32(video.frameSize.Height)
-            };
-            // Straight alpha, no EXIF rotation and no colour management return the decoded pixels
-            // as rendered.
-            pixeldata = await decoder.GetPixelDataAsync(
-                        BitmapPixelFormat.Bgra8,
-                        BitmapAlphaMode.Straight,
-                        transform,
-                        ExifOrientationMode.IgnoreExifOrientation,
-                        ColorManagementMode.DoNotColorManage
-            );
-            // The stream is disposed only after the pixel data has been read from it; if any await
-            // above throws, it is not disposed here.
-            image.Dispose();
+                decoder = await BitmapDecoder.CreateAsync(image);
+                transform = new BitmapTransform()
+                {
+                    ScaledWidth = System.Convert.ToUInt32(video.frameSize.Width),
+                    ScaledHeight = System.Convert.ToUInt32(video.frameSize.Height)
+                };
+                // Straight alpha, no EXIF rotation and no colour management return the decoded
+                // pixels as rendered.
+                pixeldata = await decoder.GetPixelDataAsync(
+                            BitmapPixelFormat.Bgra8,
+                            BitmapAlphaMode.Straight,
+                            transform,
+                            ExifOrientationMode.IgnoreExifOrientation,
+                            ColorManagementMode.DoNotColorManage
+                );
+            }
+            finally
+            {
+                // The stream is disposed once the pixel data has been read from it, or when
+                // decoding throws.
+                image.Dispose();
+            }
 
             bytes = pixeldata.DetachPixelData();
             return bytes;

@@ -421,7 +421,13 @@ namespace Moto_DR_Player
             bool isDragOutOfBound = _isDragOutOfBound;
             _isDragOutOfBound = false;
 
-            if (temporary_disable) return;
+            if (temporary_disable)
+            {
+                // The press still ends, so capture is freed and UpdateItem is not blocked later.
+                Mouse.Capture(null);
+                _didPressEllipse = false;
+                return;
+            }
             e.Handled = true;
             Mouse.Capture(null);
             Console.WriteLine("Ellipse_MouseUp");
@@ -509,7 +515,7 @@ namespace Moto_DR_Player
             {
                 if (didCancel)
                 {
-                    ChangeCurrentToNewItem(thin.Left, _currentItem);
+                    ChangeCurrentToNewItem(ellipse.Margin.Left, _currentItem);
                     sliderIF.Slider_DragContinue(this);
                     sliderIF.Slider_RequestThumb(this, TimeSpan.FromSeconds(_currentItem), ellipse.Margin.Left + ellipse.ActualWidth / 2);
                 }

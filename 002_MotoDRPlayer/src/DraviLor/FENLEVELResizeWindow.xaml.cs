@@ -143,11 +143,19 @@ namespace Moto_DR_Player.DraviLor
             {
                 return;
             }
-            // Unlike the left edge, the top edge applies no MIN_HEIGHT clamp.
+            // As for the left edge, clamping pins the bottom edge at MIN_HEIGHT.
             Point curPoint = e.GetPosition(this);
             double delta = curPoint.Y - borderDownPosition.Y;
-            this.Top = this.Top + delta;
-            this.Height = this.Height - delta;
+            double newTop = this.Top + delta;
+            double newHeight = this.Height - delta;
+            if(newHeight < MIN_HEIGHT)
+            {
+                double bottom = this.Top + this.Height;
+                newHeight = MIN_HEIGHT;
+                newTop = bottom - newHeight;
+            }
+            this.Top = newTop;
+            this.Height = newHeight;
         }
 
         private void TopBorder_MouseDown(object sender, MouseButtonEventArgs e)
@@ -215,11 +223,20 @@ namespace Moto_DR_Player.DraviLor
                 return;
             }
             Point curPoint = e.GetPosition(this);
-            // Grab point is advanced after each step, as for the right edge; no MIN_HEIGHT clamp
-            // is applied here.
+            // Grab point is advanced after each step and held at MIN_HEIGHT, as for the right
+            // edge.
             double delta = curPoint.Y - borderDownPosition.Y;
-            this.Height = this.Height + delta;
-            borderDownPosition.Y = curPoint.Y;
+            double cHeight = this.Height + delta;
+            if(cHeight < MIN_HEIGHT)
+            {
+                borderDownPosition.Y = MIN_HEIGHT;
+                cHeight = MIN_HEIGHT;
+            }
+            else
+            {
+                borderDownPosition.Y = curPoint.Y;
+            }
+            this.Height = cHeight;
         }
 
         private void BotBorder_MouseDown(object sender, MouseButtonEventArgs e)

@@ -371,6 +371,10 @@ namespace Moto_DR_Player
                     // An index of -1 makes NextFileEnable and PrevFileEnable false until a video
                     // is selected.
                     CurrenVideoIndex = -1;
+                    // The date arrows read _playState, and no setter raised them on this
+                    // transition.
+                    notify("NextDateEnable");
+                    notify("PrevDateEnable");
                     break;
                 case PlayState.STOP:
                     PlayEnabled = true;

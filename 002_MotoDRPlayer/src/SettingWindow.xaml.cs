@@ -344,6 +344,12 @@ namespace Moto_DR_Player
                     {
                         bRet = false;
                     }
+                    else
+                    {
+                        // A comment line stops reading as accepted, so keys missing before it are
+                        // an error here too.
+                        bRet = true;
+                    }
                 }
 
 
@@ -761,9 +767,11 @@ namespace Moto_DR_Player
                 binaryWriter.Close();
                 fileStream.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Even if an exception occurs, the setting will be completed.
+                // A failed write is reported and the window stays open, so the choices are kept.
+                MessageBox.Show(this, ex.Message, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
 
             // ----------------------------

@@ -66,7 +66,8 @@ namespace WindowsLayout
         /// Stores each panel's visibility and its size as a fraction of its area, so a layout can
         /// be restored at a different window size. Index 0 is the fraction of the top row's height;
         /// 4px is taken off for the splitter row. Indices 1 to 5 are widths, with 12px of splitters
-        /// taken off.
+        /// taken off. A hidden SUB, SPEED or GRAPH keeps its size, because toggle_visible removed
+        /// its column and its Grid.Column now points at another panel's column.
         /// </summary>
         public override void save(bool with_serialize)
         {
@@ -80,7 +81,10 @@ namespace WindowsLayout
             {
                 panelInfos[2].visible = btnSUB.Visibility == Visibility.Visible;
                 var c = (bottomArea.ActualWidth - 12);
-                panelInfos[2].size_percent = btnSUB.ActualWidth / c;
+                if (panelInfos[2].visible)
+                {
+                    panelInfos[2].size_percent = btnSUB.ActualWidth / c;
+                }
             }
             {
                 panelInfos[3].visible = btnLIST.Visibility == Visibility.Visible;
@@ -90,12 +94,18 @@ namespace WindowsLayout
             {
                 panelInfos[4].visible = btnSPEED.Visibility == Visibility.Visible;
                 var c = (bottomArea.ActualWidth - 12);
-                panelInfos[4].size_percent =  btnSPEED.ActualWidth / c;
+                if (panelInfos[4].visible)
+                {
+                    panelInfos[4].size_percent =  btnSPEED.ActualWidth / c;
+                }
             }
             {
                 panelInfos[5].visible = btnGRAPH.Visibility == Visibility.Visible;
                 var c = (bottomArea.ActualWidth - 12);
-                panelInfos[5].size_percent = btnGRAPH.ActualWidth / c;
+                if (panelInfos[5].visible)
+                {
+                    panelInfos[5].size_percent = btnGRAPH.ActualWidth / c;
+                }
             }
             
             // Format: an Int32 count, then for each panel a bool and a double, Base64-encoded into
@@ -295,7 +305,7 @@ namespace WindowsLayout
         {
             this.reset_panel_info();
             bool i1 = AppArea.RowDefinitions[0].Height.Value == 0.7;
-            bool i2 = AppArea.RowDefinitions[0].Height.Value + 0.001 > 0.7;
+            bool i2 = Math.Abs(AppArea.RowDefinitions[0].Height.Value - 0.7) < 0.001;
             initUI();
             if (i1 | i2)
             {
@@ -337,11 +347,12 @@ namespace WindowsLayout
             // A value of -1 marks a default layout with no saved widths. SUB is then sized to show
             // 16:9 video at the bottom area's height, and LIST takes what remains of the player
             // width after SUB and SPEED. For example, with a map of 0.35, a SUB of 0.3 and a SPEED
-            // of 0.11, LIST gets 0.65-0.3-0.11 = 0.24.
+            // of 0.11, LIST gets 0.65-0.3-0.11 = 0.24. If nothing remains, LIST gets 0 and keeps
+            // its MinWidth.
             if (subp == -1d)
             {
                 subp = GetSubplayerPercentHD();
-                listp = listplayerpercent - subp- speedp;
+                listp = Math.Max(0, listplayerpercent - subp- speedp);
             }
             // The column order here must match the viewSplitters order (control, splitter,
             // control, ...), because toggle_visible relies on that pairing.

@@ -163,7 +163,7 @@ namespace WindowsLayout {
             need_init_size          = true;
             // Keeps the previous top-row height so that re-initialising does not throw away a
             // split the user has dragged.
-            var r = (this.AppArea.RowDefinitions.Count == 0 ) ? null : this.AppArea.RowDefinitions[0];
+            var r = (this.AppArea.RowDefinitions.Count < 2 ) ? null : this.AppArea.RowDefinitions[1];
 
             // Row layout is 0 a 13px strip, 1 the top area, 2 a 4px splitter, 3 the bottom area.
             // arrange_controls and save index these rows and offsets directly.

@@ -472,7 +472,7 @@ namespace  Moto_DR_Player
                         distance = CalculateDistance(x, y, _x, _y);
                         if (distance >= 10)
                         {
-                            // 10m check
+                            // 10 km check: CalculateDistance gives km
                             nNoiseCnt++;
                             if (nNoiseCnt >= 6)
                             {
@@ -687,7 +687,7 @@ namespace  Moto_DR_Player
                         break;                    
                 }
                 // Unmapped codes are forwarded as Key.None.
-                KeyEventArgs args = new KeyEventArgs(null, new HwndSource(0, 0, 0, 0, 0, "", new IntPtr(0)), 0, keyNet);
+                KeyEventArgs args = new KeyEventArgs(null, PresentationSource.FromVisual(MainWindow.main), 0, keyNet);
                 MainWindow.main.PreviewKey(args);
             }
         }

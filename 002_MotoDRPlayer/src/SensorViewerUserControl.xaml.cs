@@ -219,8 +219,8 @@ namespace Moto_DR_Player
                     OxyModel.AxisX_Clear(4);
                     OxyModel.AxisX_Add(0, "00:00:00");
 
-                    // With count 0 this only locates the current sample and labels it. The window
-                    // edges are searched only if that sample is found.
+                    // With count 0 this only locates the current sample, labels it and ends the
+                    // window there. The window edges are searched only if that sample is found.
                     found = Axis_up_Search(0, ref NowIndex, 2, ref end_index);
                     if (found)
                     {
@@ -333,8 +333,8 @@ namespace Moto_DR_Player
             double lon = ans2 / 1;
             _GPSTRACE.Latitude = lat;
             _GPSTRACE.Longitude = lon;
-            // The recorded speed is scaled by 1.825 before it is logged.
-            double _wrk1 = m_GPS_SENSOR_DATA.GPS[NowIndex].Rmc_Data.Speed * 1.825;
+            // The recorded speed, in knots, is converted to km/h before it is logged.
+            double _wrk1 = m_GPS_SENSOR_DATA.GPS[NowIndex].Rmc_Data.Speed * 1.852;
             _GPSTRACE.speed = (double)_wrk1;
 
             SingletonClass.GetInstance().GPSTrace.Add(_GPSTRACE);
@@ -430,9 +430,10 @@ namespace Moto_DR_Player
         }
         /// <summary>
         /// With count 0, finds the first available sample at or after NewIndex and moves NewIndex
-        /// there. Otherwise it counts forward from NewIndex + 1, labels every 10th sample in rising
-        /// slots, and sets end_index at the (count+5)th sample. The search stops at 87000, and
-        /// false means nothing was found before that bound.
+        /// and end_index there. Otherwise it counts forward from NewIndex + 1, labels every 10th
+        /// sample in rising slots, and sets end_index at the (count+5)th sample, or at the last
+        /// available one when fewer follow. The search stops at 87000, and false means nothing was
+        /// found before that bound.
         /// </summary>
         public bool Axis_up_Search(int count,ref int NewIndex,int AxisIndex, ref int end_index)
         {
@@ -444,6 +445,7 @@ namespace Moto_DR_Player
                     if (m_GPS_SENSOR_DATA.Dataavailable[i] == true)
                     {
                         NewIndex = i;
+                        end_index = i;
                         OxyModel.AxisX_Add(AxisIndex, m_GPS_SENSOR_DATA.GPS[i].AxisX);
                         ans = true;
                         break;
@@ -459,6 +461,7 @@ namespace Moto_DR_Player
                     if (m_GPS_SENSOR_DATA.Dataavailable[i] == true)
                     {
                         sensor_count++;
+                        end_index = i;
                         if (sensor_count % 10 == 0 && sensor_count != 0)//for 10s
                         {
                             OxyModel.AxisX_Add(Axis_Index, m_GPS_SENSOR_DATA.GPS[i].AxisX);
@@ -466,7 +469,6 @@ namespace Moto_DR_Player
                         }
                         if ((count + 5) == sensor_count)
                         {
-                            end_index = i;
                             ans = true;
                             break;
                         }

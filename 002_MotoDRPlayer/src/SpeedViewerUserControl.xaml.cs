@@ -64,9 +64,8 @@ namespace Moto_DR_Player
             // -1 means no sample since construction or Reset, so the placeholder dashes stay.
             if (currentSpeed == -1) return;
 
-            // Scales the raw GPS speed by 1.825 to get km/h; e.g. 40 becomes 73.0. The raw unit
-            // comes from the GPS data and is not shown here.
-            double speed = currentSpeed * 1.825;
+            // Converts the raw GPS speed from knots to km/h; e.g. 40 becomes 74.08.
+            double speed = currentSpeed * 1.852;
             // Readings above 700 km/h are dropped, and the digits keep showing the previous value.
             if (speed > 700) return;
 

@@ -376,20 +376,22 @@ namespace Moto_DR_Player
                 suffix++;
             }
             // 2. Attempt to create the file with exclusive access
+            bool created = false;
             try
             {
                 using (var file = File.Create(filePath))
                 {
                 }
+                created = true;
                 Console.WriteLine("Background thread finished.");
                 // The callback is invoked before the finally block runs, so the probe file may
                 // still be on disk while the callback runs. Any failure to create it, whether from
                 // write protection, a missing path or an access error, falls through to report
-                // "locked".
+                // "locked"; an exception from the callback itself is not such a failure.
                 callback.Invoke(false); // Unlocked
                 return;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!created)
             {
                 Console.WriteLine("An error occurred: " + ex.Message);
             }

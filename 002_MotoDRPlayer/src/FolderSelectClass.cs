@@ -239,7 +239,7 @@ namespace Moto_DR_Player
         }
 
         /// <summary>
-        /// FSub (파일명 Substring) 의 첫 글자가 decimal digit 인지 확인
+        /// FSub (파일명 Substring) 의 모든 글자가 decimal digit 인지 확인
         /// </summary>
         /// <param name="FSub"></param>
         /// <returns></returns>
@@ -253,9 +253,7 @@ namespace Moto_DR_Player
                 DoEvents();
 
                 bool FindNum = false;
-                // Substring(a, a + 1) takes a + 1 characters, not one, so KK is a single character
-                // only when a is 0.
-                string KK = FSub.Substring(a, a + 1);
+                string KK = FSub.Substring(a, 1);
                 for (int b = 0; b < NumArray.Count(); b++)
                 {
                     if (KK == NumArray[b])
@@ -264,10 +262,12 @@ namespace Moto_DR_Player
                         break;
                     }
                 }
-                // The loop exits at the first digit it finds, so only the leading character of
-                // FSub decides the result.
+                // Every character must be a digit; the first one that is not fails the check.
                 if (FindNum == true)
-                    break;
+                {
+                    a++;
+                    continue;
+                }
                 return Res;
             }
             return true;
@@ -501,6 +501,7 @@ namespace Moto_DR_Player
                         item.Select = s;
                         Section.Add(item);
                         nFront += 1;
+                        TotalFileCount++;
                         continue;
                     }
                     else
@@ -519,7 +520,7 @@ namespace Moto_DR_Player
                         item.Select = s;
                         Section.Add(item);
                         nFront += 2;
-                        TotalFileCount++;       // 150419
+                        TotalFileCount += 2;       // 150419
                         continue;
                     }
                 }
@@ -544,6 +545,7 @@ namespace Moto_DR_Player
                 item.State = FileState.RearOnly;
                 item.Select = s;
                 Section.Add(item);
+                TotalFileCount++;
                 break;
             }
             Section.Sort();

@@ -83,6 +83,8 @@ namespace Moto_DR_Player
                     {
                         Common.Log("Build err clip " + ex.Message);
                         videoDataIF.MergeFileBroken(mevideo.Item);
+                        // The clip of the previous file is not added again in this one's place.
+                        media_clip = null;
                     }
                 }
                 if (media_clip != null)

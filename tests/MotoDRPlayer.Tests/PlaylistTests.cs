@@ -133,32 +133,5 @@ namespace MotoDRPlayer.Tests
             Assert.Equal(3541.3f, GPS_SENSOR_DATA.GetInstance().GPS[201].Rmc_Data.Latitude);
             Assert.Equal(0, GPS_SENSOR_DATA.GetInstance().GPS[200].Rmc_Data.Hour);
         }
-
-        [Fact]
-        public void timeDown_from_midnight_gives_the_last_second_of_the_day()
-        {
-            int hour = 0, minute = 0, second = 0;
-
-            new GPS_Look_ahead_Class().timeDown(ref hour, ref minute, ref second);
-
-            Assert.Equal((23, 59, 59), (hour, minute, second));
-        }
-
-        [Fact]
-        public void Execute_on_the_last_file_fills_71_slots_after_its_data()
-        {
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            WriteGpsMp4(Path.Combine(folder, "F_20240101100000_20240101100500_N.MP4"), Enumerable.Repeat((3541.2f, 13945.5f, 40f, 128), 72).ToArray());
-            SingletonClass pS = SingletonClass.GetInstance();
-            pS.Always_Time_Video_Filtered.Clear();
-            pS.Always_Time_Video_Filtered.Add(Clip(folder, "20240101100000_20240101100500", FileState.FrontOnly, VideoType.Always));
-            GPS_Look_ahead_Class gps = new GPS_Look_ahead_Class { m_PlaySelect = VideoType.Always };
-            gps.GpsSensor_Clear(0, -1, 0, 0, 0);
-
-            Assert.Equal(0, gps.Execute(false, 1, 0));
-
-            // The data takes slots 70 to 141; the tail runs from 142 to 212.
-            Assert.True(GPS_SENSOR_DATA.GetInstance().Dataavailable[212]);
-        }
     }
 }

@@ -213,6 +213,15 @@ namespace Moto_DR_Player.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The GPS log could not be saved..
+        /// </summary>
+        public static string GPSLog_SaveFailed {
+            get {
+                return ResourceManager.GetString("GPSLog_SaveFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to GPS Log.
         /// </summary>
         public static string GPSLog_Title {

@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -410,6 +411,12 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                         MessageBox.Show((Window)GPSLogProgressWindow, Moto_DR_Player.Properties.Resources.GPSCompleted, Moto_DR_Player.Properties.Resources.GPSLog_Title,
                                           MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
+                    else if (!GPSLogProgressWindow.IsCancel)
+                    {
+                        // Without a cancel, only a failed write (ret 1) lands here.
+                        MessageBox.Show((Window)GPSLogProgressWindow, Moto_DR_Player.Properties.Resources.GPSLog_SaveFailed, Moto_DR_Player.Properties.Resources.Error,
+                                          MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
 
                     GPSLogProgressWindow.GPSLogWrite_ProgressClose();
                     this.Visibility = Visibility.Hidden;
@@ -591,7 +598,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                                 {
                                                     double lat = GPSLG[i].Rmc_Data.Latitude;
                                                     double lon = GPSLG[i].Rmc_Data.Longitude;
-                                                    string trkptLine = strUTCTime + "," + lat.ToString("G17") + "," + lon.ToString("G17") + ", 0";
+                                                    string trkptLine = strUTCTime + "," + lat.ToString("G17", CultureInfo.InvariantCulture) + "," + lon.ToString("G17", CultureInfo.InvariantCulture) + ", 0";
                                                     trkpt.Add(trkptLine);
                                                     if (lat_min > GPSLG[i].Rmc_Data.Latitude) lat_min = GPSLG[i].Rmc_Data.Latitude;
                                                     if (lon_min > GPSLG[i].Rmc_Data.Longitude) lon_min = GPSLG[i].Rmc_Data.Longitude;
@@ -636,7 +643,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
             }
             catch (Exception ex)
             {
-                
+                Common.Log(ex.Message);
+                ret = 1;
             }
 
             return ret;
@@ -824,7 +832,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                                     double lon = GPSLG[i].Rmc_Data.Longitude;
                                                     // KML lists coordinates as longitude, latitude,
                                                     // altitude, in that order.
-                                                    string trkptLine = "                    " + lon.ToString("G17") + "," + lat.ToString("G17") + ",0";
+                                                    string trkptLine = "                    " + lon.ToString("G17", CultureInfo.InvariantCulture) + "," + lat.ToString("G17", CultureInfo.InvariantCulture) + ",0";
                                                     trkpt.Add(trkptLine);
 
                                                     if (lat_min > GPSLG[i].Rmc_Data.Latitude) lat_min = GPSLG[i].Rmc_Data.Latitude;
@@ -903,7 +911,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
             }
             catch (Exception ex)
             {
-
+                Common.Log(ex.Message);
+                ret = 1;
             }
 
             return ret;
@@ -1018,11 +1027,11 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                                     {
                                                         double lat = GPSLG[i].Rmc_Data.Latitude;
                                                         double lon = GPSLG[i].Rmc_Data.Longitude;
-                                                        string trkptLine = "\t\t<trkpt lat=\"" + lat.ToString("G17") + "\" lon=\"" + lon.ToString("G17") + "\" >";
+                                                        string trkptLine = "\t\t<trkpt lat=\"" + lat.ToString("G17", CultureInfo.InvariantCulture) + "\" lon=\"" + lon.ToString("G17", CultureInfo.InvariantCulture) + "\" >";
                                                         trkpt.Add(trkptLine);
-                                                        // Elevation uses the current culture's ToString,
-                                                        // unlike G17 for the coordinates.
-                                                        trkptLine = "\t\t\t<ele>" + GPSLG[i].Rmc_Data.Asltitude.ToString() + "</ele>";
+                                                        // Numbers are written with the invariant culture,
+                                                        // so a comma decimal separator never reaches the file.
+                                                        trkptLine = "\t\t\t<ele>" + GPSLG[i].Rmc_Data.Asltitude.ToString(CultureInfo.InvariantCulture) + "</ele>";
                                                         trkpt.Add(trkptLine);
                                                         trkptLine = "\t\t\t<time>" + strUTCTime + "</time>";
                                                         trkpt.Add(trkptLine);
@@ -1063,7 +1072,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                         fileStream.WriteLine(start_head);
                         start_head = @"<metadata>";
                         fileStream.WriteLine(start_head);
-                        start_head = @"	<bounds minlat=""" + lat_min.ToString("G17") + @""" minlon=""" + lon_min.ToString("G17") + @""" maxlat=""" + lat_max.ToString("G17") + @""" maxlon=""" + lon_max.ToString("G17") + @""" />";
+                        start_head = @"	<bounds minlat=""" + lat_min.ToString("G17", CultureInfo.InvariantCulture) + @""" minlon=""" + lon_min.ToString("G17", CultureInfo.InvariantCulture) + @""" maxlat=""" + lat_max.ToString("G17", CultureInfo.InvariantCulture) + @""" maxlon=""" + lon_max.ToString("G17", CultureInfo.InvariantCulture) + @""" />";
                         fileStream.WriteLine(start_head);
                         start_head = @"</metadata>";
                         fileStream.WriteLine(start_head);
@@ -1096,7 +1105,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
             }
             catch (Exception ex)
             {
-
+                Common.Log(ex.Message);
+                ret = 1;
             }
 
             return ret;
@@ -1276,10 +1286,11 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     DoEvents();
                                     // Each 8-byte entry starts with a big-endian file offset to
                                     // one GPS record. A negative offset ends the loop early, and
-                                    // later slots keep whatever data they held before.
+                                    // num is cut to the samples parsed so far.
                                     int index = (int)read32_new(rBuffer, cx + (i * 8));
                                     if (index < 0)
                                     {
+                                        num = i;
                                         break;
                                     }
                                     stream.Seek((long)index, SeekOrigin.Begin);
@@ -1294,9 +1305,10 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     byte[] bab = ury.Skip(4).Take(7).ToArray();
 
                                     // The first record whose marker does not match stops the loop.
-                                    // The samples parsed so far are kept, and num is not reduced.
+                                    // The samples parsed so far are kept, and num is cut to them.
                                     if (!gpsCid.SequenceEqual(bab))
                                     {
+                                        num = i;
                                         break;
                                     }
 
@@ -1318,6 +1330,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     // read, or parsing stops.
                                     if (gpsLen + 12 >= 256)
                                     {
+                                        num = i;
                                         break;
                                     }
 
@@ -1327,13 +1340,14 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     byte[] RMC = ury.Skip(68).Take(188).ToArray();
 
                                     // This buffer from AllocCoTaskMem is allocated on every
-                                    // sample.
+                                    // sample and freed once the struct is read.
                                     IntPtr pnt = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(byte)) * RMC.Length);
                                     Marshal.Copy(RMC, 0, pnt, RMC.Length);
 
                                     RMCINFO_struct RmInfo = new RMCINFO_struct();
 
                                     RmInfo = (RMCINFO_struct)Marshal.PtrToStructure(pnt, typeof(RMCINFO_struct));
+                                    Marshal.FreeCoTaskMem(pnt);
 
                                     GPSLG[i].Rmc_Data.Status = RmInfo.Status;
                                     GPSLG[i].Rmc_Data.Hour = RmInfo.Hour;
@@ -1381,9 +1395,9 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
 
                                     // The hour comes from the file name, not from the GPS record.
                                     // It is shifted back by nine hours with wrap-around: 10
-                                    // becomes 1, and 3 becomes 18. Values 0..9 map to 15..24, so
-                                    // hour 9 gives 24, which the time checks later clamp.
-                                    if (cn1 > 9)
+                                    // becomes 1, 9 becomes 0, and 3 becomes 18. Values 0..8 map
+                                    // to 15..23.
+                                    if (cn1 >= 9)
                                     {
                                         GPSLG[i].Rmc_Data.Hour = cn1 - 9;
                                     }
@@ -1459,8 +1473,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
 
                     try
                     {
-                        // An hour of 24 or more, which the nine-hour shift can produce, is clamped
-                        // to 0 so that the DateTime constructor accepts it.
+                        // An hour of 24 or more is clamped to 0 so that the DateTime constructor
+                        // accepts it.
                         previousDateTime = new DateTime(1, 1, 1, previousItem.Hour >= 24 ? 0 : previousItem.Hour, previousItem.Minute, previousItem.Second);
                         thisDateTime = new DateTime(1, 1, 1, GPSLG[i].Rmc_Data.Hour >= 24 ? 0 : GPSLG[i].Rmc_Data.Hour, GPSLG[i].Rmc_Data.Minute, GPSLG[i].Rmc_Data.Second);
                     }

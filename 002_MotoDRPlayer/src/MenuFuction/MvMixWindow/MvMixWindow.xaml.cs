@@ -492,7 +492,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             {
                 result = true;
             }
-            if (Path.GetExtension(dlg.FileName) != Extension)
+            if (!Path.GetExtension(dlg.FileName).Equals(Extension, StringComparison.OrdinalIgnoreCase))
             {
                 result = true;
             }
@@ -572,8 +572,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                 {
                     Saveposition = "F_";
                     // SaveFileMP4Dialog returns true to mean abort, either when the dialog is
-                    // cancelled or when the chosen name does not end in ".MP4". That check is
-                    // case-sensitive, so ".mp4" also aborts.
+                    // cancelled or when the chosen name does not end in ".MP4" in any letter case.
                     if (SaveFileMP4Dialog(ref Startfilename, Saveposition))
                     {
                         return;
@@ -740,7 +739,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                         // Pumps the dispatcher while reading the render task's state.
                         // compositionResult.Result blocks until the task ends and throws when it
                         // was cancelled or faulted; that exception is handled by the catch below,
-                        // which marks a cancel as UserCancel.
+                        // which marks a cancel as UserCancel and any other throw as an error.
                         while (sms)
                         {
                             this.DoEvents();
@@ -775,10 +774,12 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                             composition.Clips.Clear();
                             Filedatalimit = 0;
                             NowClipNum = 0;
+                            OutPutFilePath = "";
                         }
                     }
                     catch (Exception)
                     {
+                        ErrorNo = CompositionError.ExceptionError;
                         if (compositionResult != null)
                         {
                             if (compositionResult.IsCanceled)
@@ -832,6 +833,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     composition.Clips.Clear();
                     CurrentReadNo = this.StartList.ElementAt(this.Start_File.SelectedIndex).No;
                     fn = "";
+                    OutPutFilePath = "";
                     Filedatalimit = 0;
                     NowClipNum = 0;
                     saveFileCount = 0;
@@ -1207,8 +1209,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             Start_File_SelectionChanged(sender, e);
             End_File_SelectionChanged(sender, e);
             handleCheckboxMergeAllStateChanged();
-            await Task.WhenAll(_task_thumb.ToArray());
-            DisplayThumbnail(_task_thumb);
+            List<Task<MovieInfo>> task_thumb = new List<Task<MovieInfo>>(_task_thumb);
+            await Task.WhenAll(task_thumb);
+            DisplayThumbnail(task_thumb);
             _is_manual_call_changed = false;
 
             RegistereStartEndEvent();
@@ -1330,8 +1333,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                 {
                     return;
                 }
-                await Task.WhenAll(_task_thumb.ToArray());
-                DisplayThumbnail(_task_thumb);
+                List<Task<MovieInfo>> task_thumb = new List<Task<MovieInfo>>(_task_thumb);
+                await Task.WhenAll(task_thumb);
+                DisplayThumbnail(task_thumb);
             }
             catch (Exception)
             {
@@ -1453,8 +1457,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                 {
                     return;
                 }
-                await Task.WhenAll(_task_thumb.ToArray());
-                DisplayThumbnail(_task_thumb);
+                List<Task<MovieInfo>> task_thumb = new List<Task<MovieInfo>>(_task_thumb);
+                await Task.WhenAll(task_thumb);
+                DisplayThumbnail(task_thumb);
             }
             catch (Exception)
             {
@@ -1625,8 +1630,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                 int displaySizeWidth = 200;
                 int displaySizeHeight = (int)(displaySizeWidth / ratio);
 
-                var thumbnailStream = await composition.GetThumbnailAsync(TimeSpan.FromSeconds(0), displaySizeWidth, displaySizeHeight, VideoFramePrecision.NearestFrame);
-                var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(thumbnailStream.CloneStream());
+                using var thumbnailStream = await composition.GetThumbnailAsync(TimeSpan.FromSeconds(0), displaySizeWidth, displaySizeHeight, VideoFramePrecision.NearestFrame);
+                using var thumbnailClone = thumbnailStream.CloneStream();
+                var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(thumbnailClone);
                 var thumbnail = await decoder.GetSoftwareBitmapAsync();
 
                 System.Drawing.Bitmap? bm = null;
@@ -1636,13 +1642,13 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     encoder.SetSoftwareBitmap(thumbnail);
                     await encoder.FlushAsync();
 
-                    // System.Drawing.Bitmap reads from outStream. Width and Height are read after
-                    // the using block disposes the stream, so they depend on the image already
-                    // having been decoded.
+                    // System.Drawing.Bitmap reads from outStream, so it is converted before the
+                    // stream is disposed. Width and Height are read after that, once the image
+                    // has been decoded.
                     bm = new System.Drawing.Bitmap(outStream.AsStream());
+                    info.Thumbnail = BitmapToImageSource(bm);
                     outStream.Dispose();
                 }
-                info.Thumbnail = BitmapToImageSource(bm);
                 info.FrameWidth = bm.Width;
                 info.FrameHeight = bm.Height;
                 return info;

@@ -346,8 +346,8 @@ namespace Moto_DR_Player
                     }
                     else
                     {
-                        // A comment line stops reading as accepted, so keys missing before it are
-                        // an error here too.
+                        // Any of the six keys missing is an error, also when a comment line
+                        // ended the reading as accepted.
                         bRet = true;
                     }
                 }

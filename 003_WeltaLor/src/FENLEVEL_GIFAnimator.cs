@@ -47,7 +47,7 @@ namespace WeltaLor
             loop = 0;
             // InitImage must run first. The first tick waits for frame 0's delay; the 100000 ms
             // period is only a fallback, since each tick reschedules the timer.
-            CreateTimerQueueTimer(out timerPtr, IntPtr.Zero, UpdateFn, IntPtr.Zero, (uint)(frameIntervals[currentFrame]), 100000, (uint)ExecuteFlags.WT_EXECUTEINIOTHREAD);
+            CreateTimerQueueTimer(out timerPtr, IntPtr.Zero, UpdateFn, IntPtr.Zero, (uint)frameIntervals[currentFrame], 100000, (uint)ExecuteFlags.WT_EXECUTEINIOTHREAD);
         }
 
         public void CleanUp()
@@ -155,14 +155,14 @@ namespace WeltaLor
                 // CleanUp may have run on another thread, deleting the timer this would
                 // reschedule.
                 if (frameIntervals == null) return;
-                ChangeTimerQueueTimer(IntPtr.Zero, timerPtr, (uint)(frameIntervals[currentFrame]), 100000);
+                ChangeTimerQueueTimer(IntPtr.Zero, timerPtr, (uint)frameIntervals[currentFrame], 100000);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
                 // Rescheduled all the same, so one failed frame does not stop the animation.
                 int[] intervals = frameIntervals;
-                if (intervals != null) ChangeTimerQueueTimer(IntPtr.Zero, timerPtr, (uint)(intervals[currentFrame]), 100000);
+                if (intervals != null) ChangeTimerQueueTimer(IntPtr.Zero, timerPtr, (uint)intervals[currentFrame], 100000);
             }
         }
 

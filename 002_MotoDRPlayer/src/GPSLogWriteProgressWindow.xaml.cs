@@ -10,7 +10,7 @@ using System.ComponentModel;
 namespace Moto_DR_Player
 {
     /// <summary>
-    /// GPSLOGWriteProgressWindow.xaml の相互作用ロジック
+    /// GPSLogWriteProgressWindow.xaml の相互作用ロジック
     /// </summary>
     public partial class GPSLogWriteProgressWindow : Window
     {

@@ -7,7 +7,7 @@ using System.Windows.Input;
 namespace Moto_DR_Player
 {
     /// <summary>
-    /// Interaction logic for aboutWin.xaml
+    /// Interaction logic for AboutWin.xaml
     /// </summary>
     public partial class AboutWin : Window
     {

@@ -95,13 +95,5 @@ namespace Moto_DR_Player
             bitmap.UnlockBits(data);
             return bitmap;
         }
-
-        /// <summary>
-        /// Seeks the UWP media element, as assigning its Position does.
-        /// </summary>
-        public static void put_Position(this Windows.UI.Xaml.Controls.MediaElement media, TimeSpan position)
-        {
-            media.Position = position;
-        }
     }
 }

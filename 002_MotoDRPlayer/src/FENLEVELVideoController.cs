@@ -105,7 +105,7 @@ namespace Moto_DR_Player
         private void PlayerPopup_LoadDone(object sender, EventArgs e)
         {
             if (this.playerPopup.Visibility == Visibility.Visible)
-                this.playerPopup._mediaElement.put_Position(this.playerPopup.Position);
+                this.playerPopup._mediaElement.Position = this.playerPopup.Position;
         }
         public void UpdatePos1File()
         {
@@ -293,14 +293,14 @@ namespace Moto_DR_Player
                 if (this._positionToPlayAtStopState != TimeSpan.MinValue)
                 {
                     Common.Log("Position to play_POS: " + this._positionToPlayAtStopState.ToString());
-                    this.playerMain._mediaElement.put_Position(this._positionToPlayAtStopState);
-                    this.playerSub._mediaElement.put_Position(this._positionToPlayAtStopState);
+                    this.playerMain._mediaElement.Position = this._positionToPlayAtStopState;
+                    this.playerSub._mediaElement.Position = this._positionToPlayAtStopState;
                 }
                 else if (_drag_out_of_length)
                 {
                     Common.Log("Position to play_ZERO: " + TimeSpan.Zero.ToString());
-                    playerMain._mediaElement.put_Position(TimeSpan.Zero);
-                    playerSub._mediaElement.put_Position(TimeSpan.Zero);
+                    playerMain._mediaElement.Position = TimeSpan.Zero;
+                    playerSub._mediaElement.Position = TimeSpan.Zero;
                 }
 
             }
@@ -390,8 +390,8 @@ namespace Moto_DR_Player
                 TimeSpan new_pos = GetPosForOneFile();
 
                 this._drag_out_of_length = false;
-                playerMain._mediaElement.put_Position(new_pos);
-                playerSub._mediaElement.put_Position(new_pos);
+                playerMain._mediaElement.Position = new_pos;
+                playerSub._mediaElement.Position = new_pos;
                 _positionToPlayAtStopState = new_pos;
 
                 _pos_when_stop_by_app = playerMain._mediaElement.Position;
@@ -414,8 +414,8 @@ namespace Moto_DR_Player
             else
                 _drag_out_of_length = false;
 
-            playerMain._mediaElement.put_Position(new_pos2);
-            playerSub._mediaElement.put_Position(new_pos2);
+            playerMain._mediaElement.Position = new_pos2;
+            playerSub._mediaElement.Position = new_pos2;
             _pos_when_stop_by_app = new_pos2;
 
 
@@ -472,10 +472,10 @@ namespace Moto_DR_Player
             // position regardless.
             if (pos <= playerMain._mediaElement.NaturalDuration)
             {
-                this.playerMain._mediaElement.put_Position(pos);
+                this.playerMain._mediaElement.Position = pos;
                 Common.Log("NEW MAIN POS: " + this.playerMain._mediaElement.Position.ToString());
             }
-            this.playerSub._mediaElement.put_Position(pos);
+            this.playerSub._mediaElement.Position = pos;
 
 
 
@@ -495,8 +495,8 @@ namespace Moto_DR_Player
                 pos = TimeSpan.Zero;
             }
 
-            this.playerMain._mediaElement.put_Position(pos);
-            this.playerSub._mediaElement.put_Position(pos);
+            this.playerMain._mediaElement.Position = pos;
+            this.playerSub._mediaElement.Position = pos;
             this.UpdateClipIndex();
             this._controllerIF.UpdateSliderPos();
         }
@@ -705,7 +705,7 @@ namespace Moto_DR_Player
         public void BuildNewThumbnail()
         {
             this.playerPopup._mediaElement.SetMediaStreamSource(this.playerMain.video.GetThumbnailSource());
-            this.playerPopup._mediaElement.put_Position(this.playerMain._mediaElement.Position);
+            this.playerPopup._mediaElement.Position = this.playerMain._mediaElement.Position;
         }
 
         public void cleanUP()
@@ -777,8 +777,8 @@ namespace Moto_DR_Player
             // Stop(true) is restored.
             if (this._drag_out_of_length)
             {
-                playerMain._mediaElement.put_Position(_pos_when_stop_by_app);
-                playerSub._mediaElement.put_Position(_pos_when_stop_by_app);
+                playerMain._mediaElement.Position = _pos_when_stop_by_app;
+                playerSub._mediaElement.Position = _pos_when_stop_by_app;
 
             }
             this._controllerIF.VideoStopped();
@@ -822,8 +822,8 @@ namespace Moto_DR_Player
             }
             Common.Log("Slider_Clicked " + slider.CurrentItem.ToString());
             this._videoNeedStopAt = TimeSpan.MaxValue;
-            this.playerMain._mediaElement.put_Position(TimeSpan.FromSeconds(slider.CurrentItem));
-            this.playerSub._mediaElement.put_Position(TimeSpan.FromSeconds(slider.CurrentItem));
+            this.playerMain._mediaElement.Position = TimeSpan.FromSeconds(slider.CurrentItem);
+            this.playerSub._mediaElement.Position = TimeSpan.FromSeconds(slider.CurrentItem);
             this._positionToPlayAtStopState = TimeSpan.FromSeconds(slider.CurrentItem);
             this.UpdatePlayOneFile();
             this.UpdateClipIndex();
@@ -903,8 +903,8 @@ namespace Moto_DR_Player
             if (!isDragOutOfBound)
             {
                
-                this.playerMain._mediaElement.put_Position(tmpPos);
-                this.playerSub._mediaElement.put_Position(tmpPos);
+                this.playerMain._mediaElement.Position = tmpPos;
+                this.playerSub._mediaElement.Position = tmpPos;
             }
 
             if (playBeforeDragging)
@@ -969,7 +969,7 @@ namespace Moto_DR_Player
             if (this.playerPopup.Visibility != Visibility.Visible)
                 this.playerPopup.Visibility = Visibility.Visible;
             this.playerPopup.Position = position;
-            playerPopup._mediaElement.put_Position(position);
+            playerPopup._mediaElement.Position = position;
             this.updateThumbnailTime(position);
             this.translatePop.X = posX;
             this.playerPopup.InvalidateVisual();

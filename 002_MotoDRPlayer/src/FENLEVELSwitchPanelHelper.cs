@@ -23,10 +23,7 @@ namespace Moto_DR_Player
         private bool SUPPORT_EXCHANGE;
         private IMSCSwitchPanelHelper helper;
         private Brush redBrush = new SolidColorBrush(Color.FromArgb(255, 255, 000, 000));
-        /// <summary>
-        /// The green channel is the full one despite the name.
-        /// </summary>
-        private Brush blueBrush = new SolidColorBrush(Color.FromArgb(255, 000, 255, 000));
+        private Brush greenBrush = new SolidColorBrush(Color.FromArgb(255, 000, 255, 000));
 
         public Grid SpecialGrid { get; set; }
         public Grid ExcludeGrid { get; set; }
@@ -108,7 +105,7 @@ namespace Moto_DR_Player
                                 }
                                 else
                                 {
-                                    border.BorderBrush = blueBrush;
+                                    border.BorderBrush = greenBrush;
                                 }
                             }
                         }
@@ -149,7 +146,7 @@ namespace Moto_DR_Player
                 currentItem = null;
                 if (exchangeList.Count == 2)
                 {
-                    helper.Exchanged(exchangeList[0] as Grid, exchangeList[1] as Grid);
+                    helper.Exchanged(exchangeList[0], exchangeList[1]);
                 }
             }
             catch(Exception ex)

@@ -7,7 +7,7 @@ namespace Moto_DR_Player
         /// <summary>
         /// ColOrder gives this panel's position among the grid's columns.
         /// </summary>
-        public ColumnDefinition ColumnDefination { get; set; }
+        public ColumnDefinition ColumnDefinition { get; set; }
         public int ColOrder { get; set; }
         public Grid Grid { get; set; }
         public double WidthPercent { get; set; }

@@ -304,10 +304,10 @@ namespace WindowsLayout
         public override void reset()
         {
             this.reset_panel_info();
-            bool i1 = AppArea.RowDefinitions[0].Height.Value == 0.7;
-            bool i2 = Math.Abs(AppArea.RowDefinitions[0].Height.Value - 0.7) < 0.001;
+            bool isDefaultHeight = AppArea.RowDefinitions[0].Height.Value == 0.7;
+            bool isNearDefaultHeight = Math.Abs(AppArea.RowDefinitions[0].Height.Value - 0.7) < 0.001;
             initUI();
-            if (i1 | i2)
+            if (isDefaultHeight | isNearDefaultHeight)
             {
                 top_area_init_done = true;
                 bot_area_init_done = true;
@@ -630,8 +630,7 @@ namespace WindowsLayout
         /// </summary>
         double WidthOfBottomNoSplitter()
         {
-            var _w = (bottomArea.ActualWidth - 12);
-            return _w;
+            return bottomArea.ActualWidth - 12;
         }
 
 

@@ -79,7 +79,7 @@ namespace WindowsLayout {
             panelInfos[0].size_percent  = this.topArea.ActualHeight / (AppArea.ActualHeight-4-13);
 
             panelInfos[1].visible       = btnSUB.Visibility == Visibility.Visible;
-            panelInfos[1].size_percent  = btnSUB.ActualWidth / (topArea.ActualWidth-0);
+            panelInfos[1].size_percent  = btnSUB.ActualWidth / topArea.ActualWidth;
 
             panelInfos[2].visible       = btnLIST.Visibility == Visibility.Visible;
             // The 12 taken off is the three 4px splitter columns between the four bottom panels.
@@ -306,21 +306,21 @@ namespace WindowsLayout {
             // 70px for the play bar.
             if (this.panelInfos[0].size_percent == -1) {
                 var width   = topArea.ActualWidth / 2;
-                var map_ratio = (16.0/9);
+                var video_ratio = (16.0/9);
                 // For example, a 1280px-wide top area gives width 640 and height 640/(16/9)+70 =
                 // 430.
-                var height  = width / map_ratio + 70;
-                var num     = AppArea.ActualHeight-4-height-13;
+                var height  = width / video_ratio + 70;
+                var bottom_height = AppArea.ActualHeight-4-height-13;
                 // The bottom area is kept at least 50px. The top height then takes whatever
                 // remains after the 13px and 4px fixed rows.
-                if (num < 50) {
-                    num = 50;
-                    height = AppArea.ActualHeight - 4 - num - 13;
+                if (bottom_height < 50) {
+                    bottom_height = 50;
+                    height = AppArea.ActualHeight - 4 - bottom_height - 13;
                 }
                 // Both values are divided by the same AppArea height, so as star weights they keep
                 // the pixel ratio between top and bottom.
                 AppArea.RowDefinitions[1].Height = new GridLength(height / AppArea.ActualHeight, GridUnitType.Star);
-                AppArea.RowDefinitions[3].Height = new GridLength(num / AppArea.ActualHeight, GridUnitType.Star);
+                AppArea.RowDefinitions[3].Height = new GridLength(bottom_height / AppArea.ActualHeight, GridUnitType.Star);
             } else {
                 AppArea.RowDefinitions[1].Height = new GridLength(panelInfos[0].size_percent, GridUnitType.Star);
                 AppArea.RowDefinitions[3].Height = new GridLength(1-panelInfos[0].size_percent, GridUnitType.Star);

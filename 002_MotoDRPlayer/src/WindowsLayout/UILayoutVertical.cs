@@ -101,8 +101,7 @@ namespace WindowsLayout
             // The splitter row (1) and the play-bar row (3) are excluded, to match the total that
             // arrange_controls divides.
             double total_height = leftArea.ActualHeight - leftArea.RowDefinitions[1].ActualHeight - leftArea.RowDefinitions[3].ActualHeight;
-            double layout_w = leftArea.RowDefinitions[2].ActualHeight / total_height;
-            panelInfos[1].size_percent = layout_w;
+            panelInfos[1].size_percent = leftArea.RowDefinitions[2].ActualHeight / total_height;
 
 
             panelInfos[2].visible = btnMAP.Visibility == Visibility.Visible;

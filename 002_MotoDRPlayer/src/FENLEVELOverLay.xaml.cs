@@ -22,7 +22,7 @@ namespace Moto_DR_Player
             InitializeComponent();
             // The static overLay always points at the most recently constructed instance.
             overLay = this;
-            this.Loaded += FENLEVELOverLay_Loaded; ;
+            this.Loaded += FENLEVELOverLay_Loaded;
             mainWin = main;
 
 

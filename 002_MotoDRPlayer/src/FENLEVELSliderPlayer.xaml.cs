@@ -198,28 +198,26 @@ namespace Moto_DR_Player
 
         void BuildWidthOfBorder()
         {
+            int count = gridBorder.Children.Count;
+            double width, left;
+            FENLEVELVideo vid;
+            Thickness mar; Border bor;
+            for (int index = 0; index < count; index++)
             {
-                int count = gridBorder.Children.Count;
-                double width, left;
-                FENLEVELVideo vid;
-                Thickness mar; Border bor;
-                for (int index = 0; index < count; index++)
+                bor = gridBorder.Children[index] as Border;
+                if (bor != null && bor.Tag != null)
                 {
-                    bor = gridBorder.Children[index] as Border;
-                    if (bor != null && bor.Tag != null)
-                    {
-                        vid = bor.Tag as FENLEVELVideo;
-                        // Seconds to pixels, e.g. a 30 s recording at 2 s/px is 15 px wide,
-                        // starting at StartAt / rate.
-                        width = (vid.EndAt - vid.StartAt).TotalSeconds / _rate_Item_Screen;
-                        bor.Width = width;
-                        widthOfBorder[index] = width;
+                    vid = bor.Tag as FENLEVELVideo;
+                    // Seconds to pixels, e.g. a 30 s recording at 2 s/px is 15 px wide,
+                    // starting at StartAt / rate.
+                    width = (vid.EndAt - vid.StartAt).TotalSeconds / _rate_Item_Screen;
+                    bor.Width = width;
+                    widthOfBorder[index] = width;
 
-                        left = vid.StartAt.TotalSeconds;
-                        mar = bor.Margin;
-                        mar.Left = left / _rate_Item_Screen;
-                        bor.Margin = mar;
-                    }
+                    left = vid.StartAt.TotalSeconds;
+                    mar = bor.Margin;
+                    mar.Left = left / _rate_Item_Screen;
+                    bor.Margin = mar;
                 }
             }
 
@@ -553,8 +551,7 @@ namespace Moto_DR_Player
             Common.Log("Ellipse_MouseDown");
             this._currentItem_when_start_drag = this._currentItem;
 
-            var posOfEllipse = ellipse.Margin;
-            this._ellipse_pos_when_start_drag = posOfEllipse.Left;
+            this._ellipse_pos_when_start_drag = ellipse.Margin.Left;
 
             this._isDragOutOfBound = false;
 
@@ -584,7 +581,7 @@ namespace Moto_DR_Player
             _currentItem = Math.Max(_currentItem, 0);
             // Divides by _moveableArea, which UpdateFactor keeps at least 1 to avoid division by
             // zero.
-            _ellipLeftPercent = (left * 1) / _moveableArea;
+            _ellipLeftPercent = left / _moveableArea;
         }
 
         void UpdateFactor()

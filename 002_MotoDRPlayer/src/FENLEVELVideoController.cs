@@ -407,7 +407,7 @@ namespace Moto_DR_Player
 
             TimeSpan new_pos2 = TimeSpan.Zero;
             // A stop caused by dragging past the end keeps the dragged position, so
-            // MSCUWPMediaElement_Stoped can restore it. A normal stop rewinds to zero and clears
+            // MSCUWPMediaElement_Stopped can restore it. A normal stop rewinds to zero and clears
             // the drag flag.
             if (from_dragging)
                 new_pos2 = previous_pos;
@@ -763,14 +763,14 @@ namespace Moto_DR_Player
             this.PauseListenPosition();
         }
 
-        public void MSCUWPMediaElement_Stoped(MSCUWPMediaElement video)
+        public void MSCUWPMediaElement_Stopped(MSCUWPMediaElement video)
         {
             if (video != this._controllerIF.GetMainMedia() || _video_merge_need_to_cancel)
             {
                 return;
             }
             this._screenState.AppPlayState = PlayState.STOP;
-            Common.Log("MSCUWPMediaElement_Stoped POS " + this.GetCurrentSecond().ToString());
+            Common.Log("MSCUWPMediaElement_Stopped POS " + this.GetCurrentSecond().ToString());
             this.PauseListenPosition();
 
             // After a drag past the end, a stop resets the position, so the position saved in

@@ -8,7 +8,7 @@ namespace Moto_DR_Player
     public interface IMSCUWPMediaElementIF {
         void MSCUWPMediaElement_LoadDone(MSCUWPMediaElement video);
         void MSCUWPMediaElement_Paused(MSCUWPMediaElement video);
-        void MSCUWPMediaElement_Stoped(MSCUWPMediaElement video);
+        void MSCUWPMediaElement_Stopped(MSCUWPMediaElement video);
         void MSCUWPMediaElement_Play(MSCUWPMediaElement video);
         void MSCUWPMediaElement_Error(MSCUWPMediaElement video, string message);
     }

@@ -54,7 +54,7 @@ namespace Moto_DR_Player
                     break;
                 case MediaElementState.Stopped:
                     Common.Log("MediaElementState.Stopped");
-                    videoPlayerIF?.MSCUWPMediaElement_Stoped(this);
+                    videoPlayerIF?.MSCUWPMediaElement_Stopped(this);
                     break;
             }
         }

@@ -33,7 +33,7 @@ namespace Moto_DR_Player
         /// Set by the resize window while it moves this window, so the move does not sync the
         /// resize window back.
         /// </summary>
-        public bool SuspenseSyncOverlay { get; set; }
+        public bool SuspendSyncOverlay { get; set; }
         /// <summary>
         /// Set when the map page forwarded Return, so that key is not acted on again here.
         /// </summary>
@@ -171,7 +171,7 @@ namespace Moto_DR_Player
                 return;
             }
             _cover.Sync();
-            if (!SuspenseSyncOverlay)
+            if (!SuspendSyncOverlay)
             {
                 _resizeWindow.Left = Left - 3;
                 _resizeWindow.Top = Top - 3;

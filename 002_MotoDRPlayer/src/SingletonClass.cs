@@ -204,7 +204,7 @@ namespace Moto_DR_Player
             ListData _data =null;
             // This reads through GetInstance rather than this instance. Both are the same object
             // once the singleton exists.
-            SingletonClass _temp = SingletonClass.GetInstance();
+            SingletonClass instance = SingletonClass.GetInstance();
             if(PlayFileIndex >=0)
             {
                 switch(ListSelect)
@@ -212,28 +212,28 @@ namespace Moto_DR_Player
                     
 
                     case VideoType.Always:
-                        if(_temp.Always_Time_Video_Filtered.Count > PlayFileIndex)
+                        if(instance.Always_Time_Video_Filtered.Count > PlayFileIndex)
                         {
-                            _data = _temp.Always_Time_Video_Filtered[PlayFileIndex];
+                            _data = instance.Always_Time_Video_Filtered[PlayFileIndex];
                         }
                         break;
                     case VideoType.Impact:
-                        if (_temp.Impact_Time_Video_Filtered.Count > PlayFileIndex)
+                        if (instance.Impact_Time_Video_Filtered.Count > PlayFileIndex)
                         {
-                            _data = _temp.Impact_Time_Video_Filtered[PlayFileIndex];
+                            _data = instance.Impact_Time_Video_Filtered[PlayFileIndex];
                         }
                         break;
                     case VideoType.Manual:
-                        if (_temp.Manual_Time_Video_Filtered.Count > PlayFileIndex)
+                        if (instance.Manual_Time_Video_Filtered.Count > PlayFileIndex)
                         {
-                            _data = _temp.Manual_Time_Video_Filtered[PlayFileIndex];
+                            _data = instance.Manual_Time_Video_Filtered[PlayFileIndex];
                         }
                         break;
                     // Unknown types fall back to the continuous (Always) list.
                     default:
-                        if (_temp.Always_Time_Video_Filtered.Count > PlayFileIndex)
+                        if (instance.Always_Time_Video_Filtered.Count > PlayFileIndex)
                         {
-                            _data = _temp.Always_Time_Video_Filtered[PlayFileIndex];
+                            _data = instance.Always_Time_Video_Filtered[PlayFileIndex];
                         }
                         break;
                 }

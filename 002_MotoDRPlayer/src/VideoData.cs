@@ -60,8 +60,7 @@ namespace Moto_DR_Player
                     try
                     {
                         if (mevideo.parseInfo != null && mevideo.parseInfo.properties != null) {
-                            var d = mevideo.parseInfo.properties.Duration;
-                            duration = d.TotalSeconds;
+                            duration = mevideo.parseInfo.properties.Duration.TotalSeconds;
                         }
                     }catch(Exception) { }
                     // If the duration could not be read or was zero, the gap is 30 seconds long.
@@ -72,8 +71,7 @@ namespace Moto_DR_Player
                 {
                     try
                     {
-                        var file = await MediaClip.CreateFromFileAsync(mevideo.parseInfo.storage);
-                        media_clip = file;
+                        media_clip = await MediaClip.CreateFromFileAsync(mevideo.parseInfo.storage);
                         Console.WriteLine("CreateFromFileAsync: " + mevideo.parseInfo.storage.Path);
                         // Only the first clip that opens is kept, so frame size is measured on the
                         // earliest working file.
@@ -130,12 +128,11 @@ namespace Moto_DR_Player
             if (video_first_working == null)
                 return;
             var storage = video_first_working.parseInfo.storage;
-            var p = new List<string>();
-            p.Clear();
-            p.Add("System.Video.FrameRate");
-            p.Add("System.Video.FrameHeight");
-            p.Add("System.Video.FrameWidth");
-            var propinfo = await storage.Properties.RetrievePropertiesAsync(p);
+            var propertyNames = new List<string>();
+            propertyNames.Add("System.Video.FrameRate");
+            propertyNames.Add("System.Video.FrameHeight");
+            propertyNames.Add("System.Video.FrameWidth");
+            var propinfo = await storage.Properties.RetrievePropertiesAsync(propertyNames);
             var framerate_obj = propinfo["System.Video.FrameRate"];
             if (framerate_obj != null)
             {

@@ -75,12 +75,12 @@ namespace Moto_DR_Player.DraviLor
         private void SyncMain()
         {
             Console.WriteLine("SyncMain Start");
-            // Raised around both moves so the main window's own move handling does not re-sync the
-            // cover mid-update.
-            main.SuspenseSyncOverlay = true;
+            // Raised around both moves so the main window's own move handling does not move this
+            // resize window back mid-update.
+            main.SuspendSyncOverlay = true;
             Native.SetWindowPos(main.hwnd, 0, (int)main.PosFromDPI(this.Left + 3), (int)main.PosFromDPI(this.Top + 3), (int)main.PosFromDPI(this.Width -6), (int)main.PosFromDPI(this.Height - 6),0);
             Native.SetWindowPos(overLay.hwnd, 0, (int)main.PosFromDPI(this.Left + 3), (int)main.PosFromDPI(this.Top + 3), (int)main.PosFromDPI(this.Width - 6), (int)main.PosFromDPI(this.Height - 6), 0);
-            main.SuspenseSyncOverlay = false;
+            main.SuspendSyncOverlay = false;
             Console.WriteLine("SyncMain End");
         }
         private void LeftBorder_MouseUp(object sender, MouseButtonEventArgs e)
@@ -181,8 +181,7 @@ namespace Moto_DR_Player.DraviLor
             double delta = curPoint.X - borderDownPosition.X;
             // The right edge does not move the window, so the grab point is advanced to the cursor
             // after each step to keep delta incremental.
-            double cWidth = this.Width;
-            cWidth = cWidth + delta;
+            double cWidth = this.Width + delta;
             if(cWidth < MIN_WIDTH)
             {
                 // This reduces to setting the grab point to MIN_WIDTH, then the next check keeps

@@ -117,10 +117,10 @@ namespace Moto_DR_Player.DraviLor
                 }
                 // Offset of the video's parent grid from the main window's top-left, which the
                 // canvas mirrors since both windows share position and size.
-                var result12 = grid_main.TransformToAncestor(main).Transform(new Point(0, 0));
+                var topLeft = grid_main.TransformToAncestor(main).Transform(new Point(0, 0));
 
-                Canvas.SetLeft(gridMainPlayer, result12.X);
-                Canvas.SetTop(gridMainPlayer, result12.Y);
+                Canvas.SetLeft(gridMainPlayer, topLeft.X);
+                Canvas.SetTop(gridMainPlayer, topLeft.Y);
                 gridMainPlayer.Width = mediaElement.ActualWidth;
                 gridMainPlayer.Height = mediaElement.ActualHeight;
 
@@ -131,9 +131,9 @@ namespace Moto_DR_Player.DraviLor
                 {
                     return;
                 }
-                result12 = grid_sub.TransformToAncestor(main).Transform(new Point(0, 0));
-                Canvas.SetLeft(gridSubPlayer, result12.X);
-                Canvas.SetTop(gridSubPlayer, result12.Y);
+                topLeft = grid_sub.TransformToAncestor(main).Transform(new Point(0, 0));
+                Canvas.SetLeft(gridSubPlayer, topLeft.X);
+                Canvas.SetTop(gridSubPlayer, topLeft.Y);
                 // The layouts hide the SUB panel around the grid, so the grid's own Visibility
                 // stays Visible.
                 gridSubPlayer.Visibility = grid_sub.IsVisible ? Visibility.Visible : Visibility.Hidden;
@@ -144,10 +144,10 @@ namespace Moto_DR_Player.DraviLor
 
                 if (canvas.Children.Contains(mediaPopup))
                 {
-                    result12 = main.playBar.TransformToAncestor(main).Transform(new Point(0, 0));
+                    topLeft = main.playBar.TransformToAncestor(main).Transform(new Point(0, 0));
                     // Lifts the popup so its bottom meets the top of the play bar; e.g. play bar
                     // at Y 700 and popup height 80 gives 620.
-                    transPop.Y = result12.Y - mediaPopup.Height;
+                    transPop.Y = topLeft.Y - mediaPopup.Height;
                 }
             }
             catch (Exception ex)

@@ -42,7 +42,7 @@ namespace Moto_DR_Player.ListViewer
         {
             // Shell calls need COM initialized on this thread as a single-threaded apartment, so
             // every return path below must end with CoUninitialize.
-            CoInitializeEx(IntPtr.Zero, COINIT_APARTMENTTHREADED); ;
+            CoInitializeEx(IntPtr.Zero, COINIT_APARTMENTTHREADED);
 
             IntPtr nativeFolder;
             uint psfgaoOut;

@@ -194,8 +194,8 @@ namespace Moto_DR_Player
 
                 }
                 Console.WriteLine("Get Done");
-                ls.RecodeWidth = info.recWidth;
-                ls.RecodeHeight = info.recHeight;                
+                ls.RecordWidth = info.recWidth;
+                ls.RecordHeight = info.recHeight;                
                 ls.Duration = info.durationX;
                 ls.TimeScale = info.timescale;
                 info = null; 

@@ -913,7 +913,7 @@ namespace Moto_DR_Player
 
         /// <summary>
         /// Rebuilds the date list from the time list, dropping broken files. A date entry is
-        /// emitted whenever the date changes or a nonzero RecodeWidth differs from the previous
+        /// emitted whenever the date changes or a nonzero RecordWidth differs from the previous
         /// width, so one date can appear more than once. Each time item's RecIndex then points at
         /// the latest entry.
         /// </summary>
@@ -946,7 +946,7 @@ namespace Moto_DR_Player
 
                         bool dateNotMatched = !prevDate.Equals(dateItem);
                         // A zero width on either side never forces a new date entry.
-                        bool widthNotMatched = timeItem.RecodeWidth != 0 && (prevWidth != 0 && prevWidth != timeItem.RecodeWidth);
+                        bool widthNotMatched = timeItem.RecordWidth != 0 && (prevWidth != 0 && prevWidth != timeItem.RecordWidth);
                         if (dateNotMatched || widthNotMatched)
                         {
                             ListData sameNameItem = dateItems.Where(d => dateItem.Equals(d.FileName)).FirstOrDefault();
@@ -962,7 +962,7 @@ namespace Moto_DR_Player
 
                             recodeIndex++;
                             prevDate = dateItem;
-                            prevWidth = timeItem.RecodeWidth;
+                            prevWidth = timeItem.RecordWidth;
                         }
                         // Gives -1 only if no date entry has been emitted yet; an earlier continue
                         // makes sure a matched item already has one.
@@ -985,8 +985,8 @@ namespace Moto_DR_Player
                 FileName = sameNameItem.FileName,
                 ForeCcolor = sameNameItem.ForeCcolor,
                 IsChecktBoxVisible = sameNameItem.IsChecktBoxVisible,
-                RecodeHeight = sameNameItem.RecodeHeight,
-                RecodeWidth = sameNameItem.RecodeWidth,
+                RecordHeight = sameNameItem.RecordHeight,
+                RecordWidth = sameNameItem.RecordWidth,
                 Select = sameNameItem.Select,
                 State = sameNameItem.State,
                 text = sameNameItem.text,

@@ -1,5 +1,3 @@
-#nullable disable
-
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -74,19 +72,18 @@ namespace Moto_DR_Player
         /// </summary>
         public ListData(ListData clone)
         {
-            ListData data = (ListData)clone;
-            text = data.text;
-            RecIndex = data.RecIndex;
-            Select = data.Select;
-            State = data.State;
-            Error = data.Error;
-            IsChecktBoxVisible = data.IsChecktBoxVisible;
-            IsLockIconVisible = data.IsLockIconVisible;
-            ReadOnly = data.ReadOnly;
-            FileName = data.FileName;
+            text = clone.text;
+            RecIndex = clone.RecIndex;
+            Select = clone.Select;
+            State = clone.State;
+            Error = clone.Error;
+            IsChecktBoxVisible = clone.IsChecktBoxVisible;
+            IsLockIconVisible = clone.IsLockIconVisible;
+            ReadOnly = clone.ReadOnly;
+            FileName = clone.FileName;
             full_file_name = clone.full_file_name;
             FullFilePath = clone.FullFilePath;
-            chk = data.chk;
+            chk = clone.chk;
             // The colour comes from Select rather than being copied, as FolderAnalyze_Level4 gives
             // it: Always and None give the menu bar brush, Impact gives red, and Manual gives green.
             if (Select == VideoType.Always || Select == VideoType.None)
@@ -95,38 +92,37 @@ namespace Moto_DR_Player
                 ForeCcolor = new SolidColorBrush(Color.FromRgb(255, 0, 0));
             else
                 ForeCcolor = new SolidColorBrush(Color.FromRgb(0, 255, 0));
-            TimeScale = data.TimeScale;
-            DateTick = data.DateTick;
-            Duration = data.Duration;
-            FileName = data.FileName;
-            IndIndex = data.IndIndex;
-            RecodeHeight = data.RecodeHeight;
-            RecodeWidth = data.RecodeWidth;
+            TimeScale = clone.TimeScale;
+            DateTick = clone.DateTick;
+            Duration = clone.Duration;
+            IndIndex = clone.IndIndex;
+            RecordHeight = clone.RecordHeight;
+            RecordWidth = clone.RecordWidth;
         }
         public ListData()
         {
 
         }
 
-        string _Name;
+        string _text;
         /// <summary>
         /// プレイリスト表示時に表示するファイル名と終了時間
         /// </summary>
         public string text 
         {
-            get { return _Name; }
-            set { _Name = value; }
+            get { return _text; }
+            set { _text = value; }
         }
 
 
-        private bool? _cnk = false;
+        private bool? _chk = false;
         /// <summary>
         /// プレイリスト表示のチェックボックス
         /// </summary>
         public bool? chk
         {
-            get { return _cnk; }
-            set { _cnk = value; notify(); }
+            get { return _chk; }
+            set { _chk = value; notify(); }
         }
         private System.Windows.Media.Brush fcolor;
         /// <summary>
@@ -240,20 +236,20 @@ namespace Moto_DR_Player
         /// <summary>
         /// 録画画面の幅
         /// </summary>
-        long _RecodeWidth;
-        public long RecodeWidth
+        long _RecordWidth;
+        public long RecordWidth
         {
-            get { return _RecodeWidth; }
-            set { _RecodeWidth = value; }
+            get { return _RecordWidth; }
+            set { _RecordWidth = value; }
         }
         /// <summary>
         /// 録画画面の高さ
         /// </summary>
-        long _RecodeHeight;
-        public long RecodeHeight
+        long _RecordHeight;
+        public long RecordHeight
         {
-            get { return _RecodeHeight; }
-            set { _RecodeHeight = value; }
+            get { return _RecordHeight; }
+            set { _RecordHeight = value; }
         }
 
         public static System.Windows.Media.SolidColorBrush normalBrush = SystemColors.MenuBarBrush;
@@ -267,7 +263,7 @@ namespace Moto_DR_Player
         /// </summary>
         public override string ToString()
         {
-            return _Name ?? "";
+            return _text ?? "";
         }
         public bool IsChecktBoxVisible { get; set; }
         public bool IsLockIconVisible { get; set; }
@@ -290,42 +286,42 @@ namespace Moto_DR_Player
         /// <summary>
         /// 前席のベースパスのファイル名を取得
         /// </summary>
-        /// <param name="FileName"></param>
+        /// <param name="fullFilename"></param>
         /// <returns></returns>
-        public bool GetFrontFilePath(ref string FileName)
+        public bool GetFrontFilePath(ref string fullFilename)
         {
             // The result only says whether a front name could be built, not whether the file
             // exists.
-            bool b = GetFrontFileAccessName(ref FileName, Select, State);
+            bool result = GetFrontFileAccessName(ref fullFilename, Select, State);
             // A rear name can only be built when State is Booth, so only Booth recordings fall
             // back to a name derived from the rear file. For FrontOnly, a missing file keeps its
             // front path.
-            if (b && !File.Exists(FileName))
+            if (result && !File.Exists(fullFilename))
             {
-                string ck = "";
-                if (GetRearFileAccessName(ref ck, Select, State))
-                    FileName = MainWindow.FixFrontFromRear(ck); // 後席から前席へ修正
+                string rearFileName = "";
+                if (GetRearFileAccessName(ref rearFileName, Select, State))
+                    fullFilename = MainWindow.FixFrontFromRear(rearFileName); // 後席から前席へ修正
             }
-            // True can be returned with FileName still pointing at a file that does not exist.
-            return b;
+            // True can be returned with fullFilename still pointing at a file that does not exist.
+            return result;
         }
         /// <summary>
         /// 後席のベースパスのファイル名を取得
         /// </summary>
-        /// <param name="FileName"></param>
+        /// <param name="fullFilename"></param>
         /// <returns></returns>
-        public bool GetRearFilePath(ref string FileName)
+        public bool GetRearFilePath(ref string fullFilename)
         {
             // This mirrors GetFrontFilePath. The fallback to the front file only happens for
             // Booth, because RearOnly cannot build a front name.
-            bool b = GetRearFileAccessName(ref FileName, Select, State);
-            if (b && !File.Exists(FileName))
+            bool result = GetRearFileAccessName(ref fullFilename, Select, State);
+            if (result && !File.Exists(fullFilename))
             {
-                string ck = "";
-                if (GetFrontFileAccessName(ref ck, Select, State))
-                    FileName = MainWindow.FixRearFromFront(ck); // 前席から後席へ修正
+                string frontFileName = "";
+                if (GetFrontFileAccessName(ref frontFileName, Select, State))
+                    fullFilename = MainWindow.FixRearFromFront(frontFileName); // 前席から後席へ修正
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -338,18 +334,18 @@ namespace Moto_DR_Player
         private bool GetFrontFileAccessName(ref string fullFilename, VideoType select, FileState State)
         {
             bool access = false;
-            string s1 = "";
+            string prefix = "";
             // Only Booth and FrontOnly allow a front path. For the other states fullFilename is
             // left untouched and false is returned.
             switch (State)
             {
                 case FileState.Booth:
                 case FileState.FrontOnly:
-                    s1 = "F_";
+                    prefix = "F_";
                     access = true;
                     break;
                 case FileState.RearOnly:
-                    s1 = "R_";
+                    prefix = "R_";
                     access = false;
                     break;
                 case FileState.Rec:
@@ -364,13 +360,13 @@ namespace Moto_DR_Player
                 switch (Select)
                 {
                     case VideoType.Always:
-                        fullFilename = s1 + FileName + "_N.MP4";
+                        fullFilename = prefix + FileName + "_N.MP4";
                         break;
                     case VideoType.Impact:
-                        fullFilename = s1 + FileName + "_E.MP4";
+                        fullFilename = prefix + FileName + "_E.MP4";
                         break;
                     case VideoType.Manual:
-                        fullFilename = s1 + FileName + "_M.MP4";
+                        fullFilename = prefix + FileName + "_M.MP4";
                         break;
                     // A VideoType outside the three recording kinds, such as None, builds no name
                     // and returns false.
@@ -398,18 +394,18 @@ namespace Moto_DR_Player
         private bool GetRearFileAccessName(ref string fullFilename, VideoType select, FileState State)
         {
             bool access = false;
-            string s1 = "";
+            string prefix = "";
             // Only Booth and RearOnly allow a rear path. FrontOnly, Rec and any other state return
             // false and leave fullFilename unchanged.
             switch (State)
             {
                 case FileState.FrontOnly:
-                    s1 = "F_";
+                    prefix = "F_";
                     access = false;
                     break;
                 case FileState.Booth:
                 case FileState.RearOnly:
-                    s1 = "R_";
+                    prefix = "R_";
                     access = true;
                     break;
                 case FileState.Rec:
@@ -424,13 +420,13 @@ namespace Moto_DR_Player
                 switch (Select)
                 {
                     case VideoType.Always:
-                        fullFilename = s1 + FileName + "_N.MP4";
+                        fullFilename = prefix + FileName + "_N.MP4";
                         break;
                     case VideoType.Impact:
-                        fullFilename = s1 + FileName + "_E.MP4";
+                        fullFilename = prefix + FileName + "_E.MP4";
                         break;
                     case VideoType.Manual:
-                        fullFilename = s1 + FileName + "_M.MP4";
+                        fullFilename = prefix + FileName + "_M.MP4";
                         break;
                     default:
                         access = false;

@@ -91,7 +91,7 @@ namespace Moto_DR_Player
             // Level6 starts a new day entry where the frame width changes.
             foreach (ListData clip in pS.Always_Time_Video_List.Concat(pS.Impact_Time_Video_List).Concat(pS.Manual_Time_Video_List))
             {
-                clip.RecodeWidth = newParser.getData(clip.FullFilePath).recWidth;
+                clip.RecordWidth = newParser.getData(clip.FullFilePath).recWidth;
             }
             select.FolderAnalyze_Level6();
             pS.CloneList();

@@ -112,7 +112,7 @@ namespace Moto_DR_Player
             }
         }
 
-        private void openning_AnimationLoaded(object sender, RoutedEventArgs e)
+        private void opening_AnimationLoaded(object sender, RoutedEventArgs e)
         {
 
         }
@@ -124,7 +124,7 @@ namespace Moto_DR_Player
             this.gif.StartAnimate();
         }
 
-        private void openning_AnimationCompleted(object sender, RoutedEventArgs e)
+        private void opening_AnimationCompleted(object sender, RoutedEventArgs e)
         {
             Common.runOnUIThread(delegate
                 {

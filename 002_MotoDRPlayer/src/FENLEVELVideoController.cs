@@ -261,8 +261,7 @@ namespace Moto_DR_Player
 
         public double GetCurrentFileSecond()
         {
-            TimeSpan startTime = new TimeSpan();
-            startTime = this.playerMain.GetStartTimeFromClip(this._screenState.CurrenVideoIndex);
+            TimeSpan startTime = this.playerMain.GetStartTimeFromClip(this._screenState.CurrenVideoIndex);
             return this.GetCurrentSecond() - startTime.TotalSeconds;
         }
 
@@ -458,8 +457,7 @@ namespace Moto_DR_Player
         public float TimeForOneFrameOfVideo()
         {
             // Frame length in milliseconds. For example, 30 fps gives about 33.3 ms.
-            float timePerFrameOfVideo = (float)(1000.0f / playerMain.video.frameRate);
-            return timePerFrameOfVideo;
+            return (float)(1000.0f / playerMain.video.frameRate);
         }
 
         public void NextFrame(int additionTime)
@@ -636,7 +634,7 @@ namespace Moto_DR_Player
             // Offset inside the source file, written as 9 zero-padded milliseconds. For example,
             // 12.5 s becomes 000012500.
             var timeInFile = currentMainPlayer._mediaElement.Position - clip.StartTimeInComposition;
-            string partFileName = $"_{prefix}_{(int)(timeInFile.TotalMilliseconds):D9}.jpg";
+            string partFileName = $"_{prefix}_{(int)timeInFile.TotalMilliseconds:D9}.jpg";
             string defaultFileName = $"{(isFrontVideo ? "F" : "R")}_{itemInVideo.FileName}{partFileName}";
 
             string snapFolder = Settings.Default.SnapFolder;
@@ -795,8 +793,7 @@ namespace Moto_DR_Player
             {
                 index = 0;
             }
-            TimeSpan endTime = playerMain.GetStartTimeFromClip(index);
-            return endTime;
+            return playerMain.GetStartTimeFromClip(index);
         }
 
         public void MSCUWPMediaElement_Error(MSCUWPMediaElement video, string message)
@@ -930,13 +927,13 @@ namespace Moto_DR_Player
 
         }
 
-        public void Slider_RequestThumb(FENLEVELSliderPlayer slider, TimeSpan position, double poxX)
+        public void Slider_RequestThumb(FENLEVELSliderPlayer slider, TimeSpan position, double thumbX)
         {
             double pos = 0;
 
-            // double.MinValue as poxX means no slider offset was given, so the mouse position over
+            // double.MinValue as thumbX means no slider offset was given, so the mouse position over
             // the play bar is used.
-            if (poxX == double.MinValue)
+            if (thumbX == double.MinValue)
             {
                 var pt = Mouse.GetPosition(MainWindow.main.playBar);
                 pos = pt.X;
@@ -944,7 +941,7 @@ namespace Moto_DR_Player
             else
             {
                 Point ptTransform = Common.GetLocationOf2(slider, MainWindow.main.playBar);
-                pos = poxX + ptTransform.X;
+                pos = thumbX + ptTransform.X;
             }
 
             // The thumbnail seek is held 300 ms before the end, so the preview still has a frame
@@ -1016,7 +1013,7 @@ namespace Moto_DR_Player
                 }
                 else
                 {
-                    this.zoomDragHelper.zoom((float)this._screenState.Scale);
+                    this.zoomDragHelper.zoom(this._screenState.Scale);
                 }
             }
         }

@@ -64,11 +64,10 @@ namespace Moto_DR_Player
                     return FolderKind.ManualFolder;
                 default:
                     return FolderKind.NormalFolder;
-                };
+                }
             }
             public void determineFolderKind()
             {
-                var full = file_name;
                 string filenameWithoutExt = Path.GetFileNameWithoutExtension(file_name);
                 if (filenameWithoutExt.Length == 0)
                     return;
@@ -96,7 +95,7 @@ namespace Moto_DR_Player
                 }
 
             }
-        };
+        }
 
         /// <summary>
         /// This drops the Windows Runtime handles and empties the lookup table. file_paths is left
@@ -120,10 +119,7 @@ namespace Moto_DR_Player
             // clip is parsed.
             int totalFront = getData(true).Count;
             int curFront = 0;
-            int totalSize = this.file_paths.Count;
             double curSize = 0;
-            // modSize is computed here but not read anywhere in this method.
-            int modSize = Math.Max(totalSize / 100, 1);
 
             foreach (var info in file_paths)
             {
@@ -272,15 +268,15 @@ namespace Moto_DR_Player
         {
 
             var fileFind = "F*.mp4";
-            var fileFindReverse = "R*.mp4";
+            var fileFindRear = "R*.mp4";
 
             var normalFolder = Path.Combine(this.baseFolder, NORMAL_FOLDER_NAME);
             var eventFolder = Path.Combine(this.baseFolder, EVENT_FOLDER_NAME);
             var manualFolder = Path.Combine(this.baseFolder, MANUAL_FOLDER_NAME);
-            string[] myArray = { normalFolder, eventFolder, manualFolder };
+            string[] folders = { normalFolder, eventFolder, manualFolder };
             var ret = new List<FileParseInfo>();
             
-            foreach (var folder in myArray)
+            foreach (var folder in folders)
             {
                 if (!Directory.Exists(folder))
                     continue;
@@ -316,7 +312,7 @@ namespace Moto_DR_Player
 
                     }
                 }
-                file_paths = Directory.GetFiles(folder, fileFindReverse, SearchOption.TopDirectoryOnly);
+                file_paths = Directory.GetFiles(folder, fileFindRear, SearchOption.TopDirectoryOnly);
                 foreach (var file in file_paths)
                 {
                     var file_name = Path.GetFileNameWithoutExtension(file);
@@ -405,7 +401,7 @@ namespace Moto_DR_Player
                         File.Delete(filePath);
                     }
                 }
-                catch (Exception ex_1)
+                catch (Exception)
                 {
 
                 }

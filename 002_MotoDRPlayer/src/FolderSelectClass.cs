@@ -39,7 +39,7 @@ namespace Moto_DR_Player
                     return str;
             }
 
-            public static string FullUrlAddRSurfix(PathItem item)
+            public static string FullUrlWithRPrefix(PathItem item)
             {
                 if (item.FullUrl != null && item.FileName.StartsWith("F"))
                 {
@@ -52,8 +52,7 @@ namespace Moto_DR_Player
             public int CompareTo(object obj)
             {
                 PathItem item = obj as PathItem;
-                int res = FullUrl.CompareTo(item.FullUrl);
-                return res;
+                return FullUrl.CompareTo(item.FullUrl);
             }
 
             public string GetFolderName()
@@ -253,10 +252,10 @@ namespace Moto_DR_Player
                 DoEvents();
 
                 bool FindNum = false;
-                string KK = FSub.Substring(a, 1);
+                string oneChar = FSub.Substring(a, 1);
                 for (int b = 0; b < NumArray.Count(); b++)
                 {
-                    if (KK == NumArray[b])
+                    if (oneChar == NumArray[b])
                     {
                         FindNum = true;
                         break;
@@ -425,26 +424,26 @@ namespace Moto_DR_Player
             , List<PathItem> SectionR)
         {
             SecondList item;
-            string cc = "";
+            string markerName = "";
 
-            VideoType s = VideoType.Always;
+            VideoType videoType = VideoType.Always;
             // The extName suffix decides the VideoType, and it is also appended to item.text, so
             // later code strips ".E" or ".M" to recover the name.
             if (extName == ".M")
-                s = VideoType.Manual;
+                videoType = VideoType.Manual;
             else if (extName == ".E")
-                s = VideoType.Impact;
+                videoType = VideoType.Impact;
 
-            string OneFFile;
+            string markerPath;
             for (int RPos = 0; RPos < SectionR.Count; RPos++)
             {
                 // Rear paths are mapped into the front list as "F" + name + "R". For example,
                 // "R_x.mp4" becomes "F_x.mp4R", so that after sorting it sits right after its
                 // front "F_x.mp4".
-                cc = Path.GetFileName(SectionR[RPos].FileName) + "R";
-                cc = "F" + cc.Substring(1, cc.Length - 1);
-                OneFFile = Path.Combine(Path.GetDirectoryName(SectionR[RPos].FullUrl), cc);
-                SectionF.Add(new PathItem(OneFFile));
+                markerName = Path.GetFileName(SectionR[RPos].FileName) + "R";
+                markerName = "F" + markerName.Substring(1, markerName.Length - 1);
+                markerPath = Path.Combine(Path.GetDirectoryName(SectionR[RPos].FullUrl), markerName);
+                SectionF.Add(new PathItem(markerPath));
             }
             // The pairing below depends on this ordinal-culture sort putting "F_x.mp4" immediately
             // before "F_x.mp4R".
@@ -468,7 +467,7 @@ namespace Moto_DR_Player
                         item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(SectionF[nFront].FullUrl);
                         item.text = Path.GetFileNameWithoutExtension(SectionF[nFront].FileName) + extName;
                         item.State = FileState.Booth;
-                        item.Select = s;
+                        item.Select = videoType;
                         Section.Add(item);
                         nFront += 2;
                         // TotalFileCount counts listed recordings here, so a pair counts once; it
@@ -482,7 +481,7 @@ namespace Moto_DR_Player
                         item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(SectionF[nFront].FullUrl);
                         item.text = Path.GetFileNameWithoutExtension(SectionF[nFront].FileName) + extName;
                         item.State = FileState.FrontOnly;
-                        item.Select = s;
+                        item.Select = videoType;
                         Section.Add(item);
 
                         nFront += 1;
@@ -492,13 +491,13 @@ namespace Moto_DR_Player
                     else if (EDRFileState == FileState.RearOnly)
                     {
                         item = new SecondList();
-                        // FullUrlAddRSurfix rebuilds the "R_" name and FullUrlWithoutR strips the
+                        // FullUrlWithRPrefix rebuilds the "R_" name and FullUrlWithoutR strips the
                         // trailing "R" from the extension; for example ".../F_x.mp4R" becomes
                         // ".../R_x.mp4".
-                        item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(FolderSelectClass.PathItem.FullUrlAddRSurfix(SectionF[nFront]));
+                        item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(FolderSelectClass.PathItem.FullUrlWithRPrefix(SectionF[nFront]));
                         item.text = Path.GetFileNameWithoutExtension(SectionF[nFront].FileName) + extName;
                         item.State = FileState.RearOnly;
-                        item.Select = s;
+                        item.Select = videoType;
                         Section.Add(item);
                         nFront += 1;
                         TotalFileCount++;
@@ -510,14 +509,14 @@ namespace Moto_DR_Player
                         item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(SectionF[nFront].FullUrl);
                         item.text = Path.GetFileNameWithoutExtension(SectionF[nFront].FileName) + extName;
                         item.State = FileState.FrontOnly;
-                        item.Select = s;
+                        item.Select = videoType;
                         Section.Add(item);
 
                         item = new SecondList();
-                        item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(FolderSelectClass.PathItem.FullUrlAddRSurfix(SectionF[nFront + 1]));
+                        item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(FolderSelectClass.PathItem.FullUrlWithRPrefix(SectionF[nFront + 1]));
                         item.text = Path.GetFileNameWithoutExtension(SectionF[nFront + 1].FileName) + extName;
                         item.State = FileState.RearOnly;
-                        item.Select = s;
+                        item.Select = videoType;
                         Section.Add(item);
                         nFront += 2;
                         TotalFileCount += 2;       // 150419
@@ -532,7 +531,7 @@ namespace Moto_DR_Player
                     item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(SectionF[nFront].FullUrl);
                     item.text = Path.GetFileNameWithoutExtension(SectionF[nFront].FileName) + extName;
                     item.State = FileState.FrontOnly;
-                    item.Select = s;
+                    item.Select = videoType;
                     Section.Add(item);
                     TotalFileCount++;       // 150419
                     break;
@@ -540,10 +539,10 @@ namespace Moto_DR_Player
 
                 // 동영상 List에 마지막 파일만 front파일 없이 rear만 남는 경우
                 item = new SecondList();
-                item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(FolderSelectClass.PathItem.FullUrlAddRSurfix(SectionF[nFront]));
+                item.FullFilePath = FolderSelectClass.PathItem.FullUrlWithoutR(FolderSelectClass.PathItem.FullUrlWithRPrefix(SectionF[nFront]));
                 item.text = Path.GetFileNameWithoutExtension(SectionF[nFront].FileName) + extName;
                 item.State = FileState.RearOnly;
-                item.Select = s;
+                item.Select = videoType;
                 Section.Add(item);
                 TotalFileCount++;
                 break;
@@ -596,7 +595,6 @@ namespace Moto_DR_Player
         {
             FileState res = FileState.RearOnly;
             string aExt = Path.GetExtension(a);
-            string aName = Path.GetFileNameWithoutExtension(a);
             if (aExt.ToLower() == ".mp4")
                 res = FileState.FrontOnly;
             return res;
@@ -744,18 +742,18 @@ namespace Moto_DR_Player
                 item.chk = init_chk;
                 pS.Always_Date_Video_List.Add(item);
             }
-            foreach (SecondList A0 in Normal)
+            foreach (SecondList entry in Normal)
             {
                 DoEvents();
 
                 ListData item = new ListData();
 
-                item.FullFilePath = A0.FullFilePath;
+                item.FullFilePath = entry.FullFilePath;
                 // text positions 17–30 hold the second 14-digit stamp (yyyyMMddHHmmss); characters
                 // 25–30 give the HH:mm:ss display.
-                item.text = (A0.text.Substring(25, 2) + ":" + A0.text.Substring(27, 2) + ":" + A0.text.Substring(29, 2));
-                item.RecIndex = A0.RecIndex;
-                item.Select = A0.Select;
+                item.text = (entry.text.Substring(25, 2) + ":" + entry.text.Substring(27, 2) + ":" + entry.text.Substring(29, 2));
+                item.RecIndex = entry.RecIndex;
+                item.Select = entry.Select;
                 if (item.Select == VideoType.Always)
                     item.ForeCcolor = ListData.normalBrush;
                 else if (item.Select == VideoType.Impact)
@@ -763,27 +761,27 @@ namespace Moto_DR_Player
                 else
                     item.ForeCcolor = ListData.greenBrush;
 
-                item.State = A0.State;
+                item.State = entry.State;
                 item.Error = false;
                 item.IsChecktBoxVisible = false;
                 // FileName is "dateStamp_timeStamp"; BuildRecIndex splits it at the first '_' to
                 // match the date entries, whose FileName is the bare 14-character stamp.
-                item.FileName = NormalRec[item.RecIndex] + "_" + A0.text.Substring(17, 14);
+                item.FileName = NormalRec[item.RecIndex] + "_" + entry.text.Substring(17, 14);
 
-                if (A0.text.EndsWith(".E") || A0.text.EndsWith(".M"))
+                if (entry.text.EndsWith(".E") || entry.text.EndsWith(".M"))
                 {
-                    item.full_file_name = A0.text.Substring(0, A0.text.Length - 2);
+                    item.full_file_name = entry.text.Substring(0, entry.text.Length - 2);
                 }
                 else
                 {
-                    item.full_file_name = A0.text;
+                    item.full_file_name = entry.text;
                 }
 
                 item.chk = init_chk;
                 // Builds "yyyy/MM/dd HH:mm:ss" from the second stamp, for example "20200102
                 // 030405" becomes 2020/01/02 03:04:05. DateTime.Parse uses the current culture and
                 // throws if the text does not parse.
-                DateTime DT = DateTime.Parse(A0.text.Substring(17, 4) + "/" + A0.text.Substring(21, 2) + "/" + A0.text.Substring(23, 2) + " " + A0.text.Substring(25, 2) + ":" + A0.text.Substring(27, 2) + ":" + A0.text.Substring(29, 2));
+                DateTime DT = DateTime.Parse(entry.text.Substring(17, 4) + "/" + entry.text.Substring(21, 2) + "/" + entry.text.Substring(23, 2) + " " + entry.text.Substring(25, 2) + ":" + entry.text.Substring(27, 2) + ":" + entry.text.Substring(29, 2));
                 item.DateTick = DT.Ticks;
                 pS.Always_Time_Video_List.Add(item);
             }
@@ -803,33 +801,33 @@ namespace Moto_DR_Player
                 pS.Impact_Date_Video_List.Add(item);
             }
 
-            foreach (SecondList A0 in Impact)
+            foreach (SecondList entry in Impact)
             {
                 DoEvents();
 
                 ListData item = new ListData();
 
-                item.FullFilePath = A0.FullFilePath;
-                item.text = (A0.text.Substring(25, 2) + ":" + A0.text.Substring(27, 2) + ":" + A0.text.Substring(29, 2));
-                item.RecIndex = A0.RecIndex;
-                item.Select = A0.Select;
+                item.FullFilePath = entry.FullFilePath;
+                item.text = (entry.text.Substring(25, 2) + ":" + entry.text.Substring(27, 2) + ":" + entry.text.Substring(29, 2));
+                item.RecIndex = entry.RecIndex;
+                item.Select = entry.Select;
                 item.ForeCcolor = new SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 0, 0));
-                item.State = A0.State;
+                item.State = entry.State;
                 item.Error = false;
                 item.IsChecktBoxVisible = false;
-                item.FileName = ImpactRec[item.RecIndex] + "_" + A0.text.Substring(17, 14);
+                item.FileName = ImpactRec[item.RecIndex] + "_" + entry.text.Substring(17, 14);
 
-                if (A0.text.EndsWith(".E") || A0.text.EndsWith(".M"))
+                if (entry.text.EndsWith(".E") || entry.text.EndsWith(".M"))
                 {
-                    item.full_file_name = A0.text.Substring(0, A0.text.Length - 2);
+                    item.full_file_name = entry.text.Substring(0, entry.text.Length - 2);
                 }
                 else
                 {
-                    item.full_file_name = A0.text;
+                    item.full_file_name = entry.text;
                 }
 
                 item.chk = init_chk;
-                DateTime DT = DateTime.Parse(A0.text.Substring(17, 4) + "/" + A0.text.Substring(21, 2) + "/" + A0.text.Substring(23, 2) + " " + A0.text.Substring(25, 2) + ":" + A0.text.Substring(27, 2) + ":" + A0.text.Substring(29, 2));
+                DateTime DT = DateTime.Parse(entry.text.Substring(17, 4) + "/" + entry.text.Substring(21, 2) + "/" + entry.text.Substring(23, 2) + " " + entry.text.Substring(25, 2) + ":" + entry.text.Substring(27, 2) + ":" + entry.text.Substring(29, 2));
                 item.DateTick = DT.Ticks;
                 pS.Impact_Time_Video_List.Add(item);
             }
@@ -850,32 +848,32 @@ namespace Moto_DR_Player
                 pS.Manual_Date_Video_List.Add(item);
             }
 
-            foreach (SecondList A0 in Manual)
+            foreach (SecondList entry in Manual)
             {
                 DoEvents();
 
                 ListData item = new ListData();
 
-                item.FullFilePath = A0.FullFilePath;
-                item.text = (A0.text.Substring(25, 2) + ":" + A0.text.Substring(27, 2) + ":" + A0.text.Substring(29, 2));
-                item.RecIndex = A0.RecIndex;
-                item.Select = A0.Select;
+                item.FullFilePath = entry.FullFilePath;
+                item.text = (entry.text.Substring(25, 2) + ":" + entry.text.Substring(27, 2) + ":" + entry.text.Substring(29, 2));
+                item.RecIndex = entry.RecIndex;
+                item.Select = entry.Select;
                 item.ForeCcolor = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 255, 0));
-                item.State = A0.State;
+                item.State = entry.State;
                 item.Error = false;
                 item.IsChecktBoxVisible = false;
-                item.FileName = ManualRec[item.RecIndex] + "_" + A0.text.Substring(17, 14);
-                if (A0.text.EndsWith(".E") || A0.text.EndsWith(".M"))
+                item.FileName = ManualRec[item.RecIndex] + "_" + entry.text.Substring(17, 14);
+                if (entry.text.EndsWith(".E") || entry.text.EndsWith(".M"))
                 {
-                    item.full_file_name = A0.text.Substring(0, A0.text.Length - 2);
+                    item.full_file_name = entry.text.Substring(0, entry.text.Length - 2);
                 }
                 else
                 {
-                    item.full_file_name = A0.text;
+                    item.full_file_name = entry.text;
                 }
 
                 item.chk = init_chk;
-                DateTime DT = DateTime.Parse(A0.text.Substring(17, 4) + "/" + A0.text.Substring(21, 2) + "/" + A0.text.Substring(23, 2) + " " + A0.text.Substring(25, 2) + ":" + A0.text.Substring(27, 2) + ":" + A0.text.Substring(29, 2));
+                DateTime DT = DateTime.Parse(entry.text.Substring(17, 4) + "/" + entry.text.Substring(21, 2) + "/" + entry.text.Substring(23, 2) + " " + entry.text.Substring(25, 2) + ":" + entry.text.Substring(27, 2) + ":" + entry.text.Substring(29, 2));
                 item.DateTick = DT.Ticks;
                 pS.Manual_Time_Video_List.Add(item);
             }
@@ -1009,8 +1007,7 @@ namespace Moto_DR_Player
             if (this.TotalLoopCount % 5 == 0)
             {
                 DispatcherFrame frame = new DispatcherFrame();
-                DispatcherOperationCallback inosent_calback = new DispatcherOperationCallback(ExitFrames);
-                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, inosent_calback, frame);
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(ExitFrames), frame);
                 Dispatcher.PushFrame(frame);
             }
         }

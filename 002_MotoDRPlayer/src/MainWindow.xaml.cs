@@ -84,7 +84,7 @@ namespace Moto_DR_Player
             mapViewer.EDR_Map_Close += delegate { TogglePanel(LayoutManager.ToggleItem.MAP, false); };
             speedViewer.EDR_Speed_Close += delegate { TogglePanel(LayoutManager.ToggleItem.SPEED, false); };
             sensorViewer.EDR_Sensor_Close += delegate { TogglePanel(LayoutManager.ToggleItem.GRAPH, false); };
-            reconnectTimer.Tick += delegate { mapViewer.ReconectCheck(); };
+            reconnectTimer.Tick += delegate { mapViewer.ReconnectCheck(); };
 
             InitLayouts();
             SwitchLayout(0);
@@ -607,7 +607,7 @@ namespace Moto_DR_Player
 
         private void MapViewer_EDR_Map_Refresh(object sender, EventArgs e)
         {
-            mapViewer.WebBorwserRefresh();
+            mapViewer.WebBrowserRefresh();
             MapRefeed();
         }
     }

@@ -208,17 +208,17 @@ namespace  Moto_DR_Player
                 {
                     language = CultureInfo.CurrentCulture.Name;
                 }
-                string ss;
+                string url;
                 if (language.StartsWith("ja-JP"))
                 {
-                    ss = String.Format("file://{0}DriveRec.html", AppDomain.CurrentDomain.BaseDirectory);
+                    url = String.Format("file://{0}DriveRec.html", AppDomain.CurrentDomain.BaseDirectory);
                 }
                 else
                 {
-                    ss = String.Format("file://{0}DriveRecEn.html", AppDomain.CurrentDomain.BaseDirectory);
+                    url = String.Format("file://{0}DriveRecEn.html", AppDomain.CurrentDomain.BaseDirectory);
                 }
 
-                InitializeBrowser(ss);
+                InitializeBrowser(url);
             }
             catch (Exception)
             {
@@ -280,7 +280,7 @@ namespace  Moto_DR_Player
             int h = (int)webView.ActualHeight;
      }
 
-        public void WebBorwserRefresh()
+        public void WebBrowserRefresh()
         {
             try
             {
@@ -321,7 +321,7 @@ namespace  Moto_DR_Player
 
             return oRet;
         }
-        public void ReconectCheck()
+        public void ReconnectCheck()
         {
             bool connection = this.CheckConnection();
 
@@ -334,11 +334,7 @@ namespace  Moto_DR_Player
 
                 System.Action action = async delegate ()
                 {
-                    {
-
-                        EDR_Map_Refresh.Invoke(null, null);
-
-                    }
+                    EDR_Map_Refresh.Invoke(null, null);
                 };
                 Common.runOnUIThread(action);
 
@@ -354,12 +350,12 @@ namespace  Moto_DR_Player
             CS2JS(string.Format(CultureInfo.InvariantCulture, "toGpsNonPoly({0}, {1})", 33.991073, 143.502417));
         }
 
-        public void MapUpdate(int index, bool moveCheak)
+        public void MapUpdate(int index, bool moveCheck)
         {
 
             if (is_runtime_installed)
             {
-                ReconectCheck();
+                ReconnectCheck();
 
                 if (webView.Visibility == Visibility.Hidden)
                 {
@@ -389,15 +385,15 @@ namespace  Moto_DR_Player
             convertLatLong(_lat, _long, out latitude, out longitude);
 
             // Noise check
-            if (moveCheak == true)
+            if (moveCheck == true)
             {
                 // Can replace latitude and longitude through ref, and can also change the stored
                 // fix.
-                fixGPSNoise(index, moveCheak, ref latitude, ref longitude);
+                fixGPSNoise(index, moveCheck, ref latitude, ref longitude);
             }
 
             // web browser not show
-            if  (moveCheak == true && ( latitude == 0 && longitude == 0))                return;
+            if  (moveCheck == true && ( latitude == 0 && longitude == 0))                return;
 
 
            //  JS2CS
@@ -441,7 +437,7 @@ namespace  Moto_DR_Player
 
         }
 
-        private void fixGPSNoise(int index, bool moveCheak, ref double x, ref double y)
+        private void fixGPSNoise(int index, bool moveCheck, ref double x, ref double y)
         {
             double  distance;
 
@@ -502,7 +498,7 @@ namespace  Moto_DR_Player
            
             
             
-            if (moveCheak == true && distance >= 10)
+            if (moveCheck == true && distance >= 10)
             {
                 checkNoise(45, index, ref x, ref y);
             }
@@ -518,23 +514,23 @@ namespace  Moto_DR_Player
             float  temp2;
             temp2       = (float)Math.Truncate(temp);
             double temp3 = (float)temp % 1f;
-            temp3        = (double)temp3 * 100 / 60;
-            double temp4 = (double)temp2 + temp3;
-            float  macro;
-            macro       = (float)temp4 * 1.0f ;
+            temp3        = temp3 * 100 / 60;
+            double temp4 = temp2 + temp3;
+            float  latDegrees;
+            latDegrees  = (float)temp4;
             // Longitude Convert
             double temp5 = longitude / 100.0;
             temp2       = (float)Math.Truncate(temp5);
             temp3       = (float)temp5 % 1f;
-            temp3       = (double)temp3 * 100 / 60;
-            double temp6 = (double)temp2 + temp3;
-            float  micro;
-            micro       = (float)temp6 * 1.0f ;
+            temp3       = temp3 * 100 / 60;
+            double temp6 = temp2 + temp3;
+            float  lonDegrees;
+            lonDegrees  = (float)temp6;
             
             // Both results pass through float, so they keep only float precision. A raw 0 converts
             // to exactly 0.
-            x      = (double)macro / 1.0f;
-            y      = (double)micro / 1.0f;
+            x      = latDegrees;
+            y      = lonDegrees;
         }
 
         private void checkNoise(int num, int itemIdx, ref double lat, ref double lon)
@@ -760,7 +756,7 @@ namespace  Moto_DR_Player
         {
             bool  bHandled = false;
 
-            bHandled = ShortCutCtrltAnyOneKey(sender, e);    // Ctrlキー＋
+            bHandled = ShortCutCtrlAnyOneKey(sender, e);    // Ctrlキー＋
             if (bHandled == true)
             {
                 e.Handled = true;      // ｲﾍﾞﾝﾄ・ﾊﾝﾄﾞﾗをｷｬﾝｾﾙする
@@ -769,7 +765,7 @@ namespace  Moto_DR_Player
         #endregion
 
 
-        private bool ShortCutCtrltAnyOneKey(object sender, KeyEventArgs e)
+        private bool ShortCutCtrlAnyOneKey(object sender, KeyEventArgs e)
         {
             bool bHandled = false;
             // Ctrl with numpad or main-row plus/minus is swallowed, so these keys never reach the

@@ -40,7 +40,7 @@ namespace Moto_DR_Player
         /// </summary>
         private System.Func<double, String> labelFormatter = (double y) =>
         {
-            return AxisY[System.Convert.ToInt32(((y + ts) / wr))];
+            return AxisY[System.Convert.ToInt32((y + ts) / wr)];
         };
 
         private System.Func<double, String> labelFormatterx = (double x) =>
@@ -153,9 +153,9 @@ namespace Moto_DR_Player
 
             Y.LabelFormatter = labelFormatter;
 
-            Y.Minimum = -(OxyPlot_Model.STANDARD_Y_VAL);
+            Y.Minimum = -OxyPlot_Model.STANDARD_Y_VAL;
             Y.AbsoluteMinimum = -7;
-            Y.Maximum = (OxyPlot_Model.STANDARD_Y_VAL);
+            Y.Maximum = OxyPlot_Model.STANDARD_Y_VAL;
             Y.AbsoluteMaximum = 7;
             Y.MinimumRange = -18;
             Y.MaximumRange = 18;
@@ -336,12 +336,12 @@ namespace Moto_DR_Player
             // mn holds the total minutes, not what is left after the hours, so values of an hour
             // or more come out split oddly. The TimeSpan built from them still has the same total,
             // because TimeSpan accepts minutes over 59.
-            int x = (int)(index / 60 / 60);
-            int y = (int)(index / 60);
-            int z = (int)((int)index - (x * 3600 + y * 60));
-            hr = x;
-            mn = y;
-            sc = z;
+            int hour = (int)(index / 60 / 60);
+            int minute = (int)(index / 60);
+            int second = (int)index - (hour * 3600 + minute * 60);
+            hr = hour;
+            mn = minute;
+            sc = second;
             return;
         }
 

@@ -49,7 +49,7 @@ namespace Moto_DR_Player
         public static readonly DependencyProperty screenDPIProperty =
                            DependencyProperty.Register(
                                "screenDPI", typeof(Double), typeof(SensorViewerUserControl),
-                                new PropertyMetadata((double)96, OnscreenDPIChanged));
+                                new PropertyMetadata(96.0, OnscreenDPIChanged));
         public void FullScreen(bool full)
         {
 
@@ -199,7 +199,7 @@ namespace Moto_DR_Player
             int end_index = 0;
             int AdjustNowIndex = NowIndex;
             int sc=0, mn=0, hr=0;
-            int b=0, d=0, e=0;
+            int endSc=0, endMn=0, endHr=0;
             OldIndex = NowIndex;
             Data_Ready = true;
             bool found;
@@ -212,7 +212,7 @@ namespace Moto_DR_Player
             {
                 case SensorWidth.Sec30:
                     Index2Time(5, ref hr, ref mn, ref sc);
-                    Index2Time(35, ref e, ref d, ref b);
+                    Index2Time(35, ref endHr, ref endMn, ref endSc);
                     // Tick slot 0 is always "00:00:00". The current sample takes the middle slot,
                     // and every 10th sample away from it fills the slots on either side. For Sec30
                     // that means slot 1 is 10 back, slot 2 is now and slot 3 is 10 forward.
@@ -230,7 +230,7 @@ namespace Moto_DR_Player
                     break;
                 case SensorWidth.Sec50:
                     Index2Time(5, ref hr, ref mn, ref sc);
-                    Index2Time(55, ref e, ref d, ref b);
+                    Index2Time(55, ref endHr, ref endMn, ref endSc);
                     OxyModel.AxisX_Clear(6);
                     OxyModel.AxisX_Add(0, "00:00:00");
                     found = Axis_up_Search(0, ref NowIndex, 3, ref end_index);
@@ -242,7 +242,7 @@ namespace Moto_DR_Player
                     break;
                 case SensorWidth.Sec70:
                     Index2Time(5, ref hr, ref mn, ref sc);
-                    Index2Time(75, ref e, ref d, ref b);
+                    Index2Time(75, ref endHr, ref endMn, ref endSc);
                     OxyModel.AxisX_Clear(8);
                     OxyModel.AxisX_Add(0, "00:00:00");
                     found = Axis_up_Search(0, ref NowIndex, 4, ref end_index);
@@ -254,7 +254,7 @@ namespace Moto_DR_Player
                     break;
                 case SensorWidth.Sec90:
                     Index2Time(5, ref hr, ref mn, ref sc);
-                    Index2Time(95, ref e, ref d, ref b);
+                    Index2Time(95, ref endHr, ref endMn, ref endSc);
                     OxyModel.AxisX_Clear(10);
                     OxyModel.AxisX_Add(0, "00:00:00");
                     found = Axis_up_Search(0, ref NowIndex, 5, ref end_index);
@@ -266,7 +266,7 @@ namespace Moto_DR_Player
                     break;
                 case SensorWidth.Sec110:
                     Index2Time(5, ref hr, ref mn, ref sc);
-                    Index2Time(115, ref e, ref d, ref b);
+                    Index2Time(115, ref endHr, ref endMn, ref endSc);
                     OxyModel.AxisX_Clear(12);
                     OxyModel.AxisX_Add(0, "00:00:00");
                     found = Axis_up_Search(0, ref NowIndex, 6, ref end_index);
@@ -278,7 +278,7 @@ namespace Moto_DR_Player
                     break;
                 default://130s
                     Index2Time(5, ref hr, ref mn, ref sc);
-                    Index2Time(135, ref e, ref d, ref b);
+                    Index2Time(135, ref endHr, ref endMn, ref endSc);
                     OxyModel.AxisX_Clear(14);
                     OxyModel.AxisX_Add(0, "00:00:00");
                     found = Axis_up_Search(0, ref NowIndex, 7, ref end_index);
@@ -316,33 +316,28 @@ namespace Moto_DR_Player
             double val1f = val1 / 100.0;//35.123456
             float val1integer = (Single)Math.Truncate(val1f);//35.00   34->integer
             p = ((Single)val1f) % 1;
-            double val11integer = val1integer;//35.00->35	35
             p = (p * 100 / 60);
-            float ans1 = (Single)(val11integer + p);
+            float ans1 = (Single)(val1integer + p);
 
             //Longitude
             double val2f = val2 / 100.0;
             val1integer = (Single)Math.Truncate(val2f);
             p = ((Single)val2f) % 1;
-            double val22integer = val1integer;//35.00->35
             p = (p * 100 / 60);
 
-            float ans2 = (Single)(val22integer + p);
+            float ans2 = (Single)(val1integer + p);
 
-            double lat = ans1/1;
-            double lon = ans2 / 1;
-            _GPSTRACE.Latitude = lat;
-            _GPSTRACE.Longitude = lon;
+            _GPSTRACE.Latitude = ans1;
+            _GPSTRACE.Longitude = ans2;
             // The recorded speed, in knots, is converted to km/h before it is logged.
-            double _wrk1 = m_GPS_SENSOR_DATA.GPS[NowIndex].Rmc_Data.Speed * 1.852;
-            _GPSTRACE.speed = (double)_wrk1;
+            _GPSTRACE.speed = m_GPS_SENSOR_DATA.GPS[NowIndex].Rmc_Data.Speed * 1.852;
 
             SingletonClass.GetInstance().GPSTrace.Add(_GPSTRACE);
 
 
             var startTime = new TimeSpan(hr, mn, sc);
 
-            TimeSpan endTime = new TimeSpan(e, d, b);
+            TimeSpan endTime = new TimeSpan(endHr, endMn, endSc);
             // A copy is taken so the UI-thread lambda reads a fixed index rather than the ref
             // parameter.
             AdjustNowIndex = NowIndex;
@@ -372,27 +367,23 @@ namespace Moto_DR_Player
                         {
                             var val = m_GPS_SENSOR_DATA.GPS[index].Sensor_Data.x / 128.0;
                             MaxCheck(ref val);
-                            SamplesX.Add(new SensorBindData { Time = new TimeSpan(hr, mn, sc), Value = (double)val, Tag = "x" });
+                            SamplesX.Add(new SensorBindData { Time = new TimeSpan(hr, mn, sc), Value = val, Tag = "x" });
                             val = m_GPS_SENSOR_DATA.GPS[index].Sensor_Data.y / 128.0;
                             MaxCheck(ref val);
-                            SamplesY.Add(new SensorBindData { Time = new TimeSpan(hr, mn, sc), Value = (double)val, Tag = "y" });
+                            SamplesY.Add(new SensorBindData { Time = new TimeSpan(hr, mn, sc), Value = val, Tag = "y" });
                             val = m_GPS_SENSOR_DATA.GPS[index].Sensor_Data.z / 128.0;
                             MaxCheck(ref val);
-                            SamplesZ.Add(new SensorBindData { Time = new TimeSpan(hr, mn, sc), Value = (double)val, Tag = "z" });
+                            SamplesZ.Add(new SensorBindData { Time = new TimeSpan(hr, mn, sc), Value = val, Tag = "z" });
                             timeUp(ref hr, ref mn, ref sc);
                         }
                     }
                     // AbsoluteMinimum and AbsoluteMaximum are pinned to the window edges, which
                     // stops panning outside the samples that were just built.
                     OxyModel.X.MajorStep = 10;
-                    var x_Minimum = startTime.TotalSeconds;
-                    var xAbsoluteMinimum = startTime.TotalSeconds;
-                    var x_Maximum = endTime.TotalSeconds;
-                    var xAbsoluteMaximum = endTime.TotalSeconds;
-                    OxyModel.X.Minimum = x_Minimum;
-                    OxyModel.X.AbsoluteMinimum = xAbsoluteMinimum;
-                    OxyModel.X.Maximum = x_Maximum;
-                    OxyModel.X.AbsoluteMaximum = xAbsoluteMaximum;
+                    OxyModel.X.Minimum = startTime.TotalSeconds;
+                    OxyModel.X.AbsoluteMinimum = startTime.TotalSeconds;
+                    OxyModel.X.Maximum = endTime.TotalSeconds;
+                    OxyModel.X.AbsoluteMaximum = endTime.TotalSeconds;
                     seriesX.ItemsSource = SamplesX;
                     seriesY.ItemsSource = SamplesY;
                     seriesZ.ItemsSource = SamplesZ;
@@ -510,7 +501,7 @@ namespace Moto_DR_Player
             {
                 return;//そのまま返す。
             }
-            var Forvard_avalilavle_CH = false;
+            var gapBehind = false;
             int k = 0;
             //前後のデータがファイルの切り替わりかどうか
             //前側のデータが時間取れているか？)
@@ -524,11 +515,11 @@ namespace Moto_DR_Player
                 {
                     if (m_GPS_SENSOR_DATA.Dataavailable[NowIndex + kk] == false)
                     {
-                        Forvard_avalilavle_CH= true;
+                        gapBehind = true;
                         break;
                     }
                 }
-                if (!Forvard_avalilavle_CH)
+                if (!gapBehind)
                 {
                     return;
                 }
@@ -540,7 +531,7 @@ namespace Moto_DR_Player
                 return;//そのまま返す。
             }
 
-            Forvard_avalilavle_CH = false;
+            gapBehind = false;
             k = NowIndex;
             // This moves NowIndex back onto the first missing slot within the current one and the
             // five before it. k falls by one for each available slot passed.
@@ -548,36 +539,36 @@ namespace Moto_DR_Player
             {
                 if (m_GPS_SENSOR_DATA.Dataavailable[NowIndex + kk] == false)
                 {
-                    Forvard_avalilavle_CH = true;
+                    gapBehind = true;
                     break;
                 }
                 k--;
             }
-            if (Forvard_avalilavle_CH)
+            if (gapBehind)
             {
                 NowIndex = k;
                 return;
             }
 
-            Boolean val = false;
+            Boolean gapAhead = false;
             // If a gap lies within the next five slots, this skips ahead to the first available
             // sample of the following file, or to MaxIndex if there is none.
             for (int kk = 0; kk <5; kk++)
             {
                 if (m_GPS_SENSOR_DATA.Dataavailable[NowIndex + kk] == false)
                 {
-                    val = true;
+                    gapAhead = true;
                     break;
                 }
             }
-            var serchfileindex = m_GPS_SENSOR_DATA.FileIndex[NowIndex] + 1; //次のファイルを探す
+            var searchFileIndex = m_GPS_SENSOR_DATA.FileIndex[NowIndex] + 1; //次のファイルを探す
 
-            if (val)
+            if (gapAhead)
             {
                 k = NowIndex;
                 for (int kk = NowIndex; kk < MaxIndex; kk++)
                 {
-                    if ((m_GPS_SENSOR_DATA.Dataavailable[kk] == true) && (serchfileindex == (m_GPS_SENSOR_DATA.FileIndex[kk])))
+                    if ((m_GPS_SENSOR_DATA.Dataavailable[kk] == true) && (searchFileIndex == m_GPS_SENSOR_DATA.FileIndex[kk]))
                     {
                         break;//こいつのNowIndex--をするとファイルを戻ってしまう。サイズが違ったり、グラフ作成がおかしくなるので、戻らない。
                     }
@@ -594,10 +585,10 @@ namespace Moto_DR_Player
         public void Index2Time(int index, ref int hr, ref int mn, ref int sc)
         {
             var hour = (index / 60) / 60;
-            var miniute = index / 60;
-            var seconds = index - (hour * 3600 + miniute * 60);
+            var minute = index / 60;
+            var seconds = index - (hour * 3600 + minute * 60);
             hr = hour;
-            mn = miniute;
+            mn = minute;
             sc = seconds;
         }
 
@@ -620,7 +611,7 @@ namespace Moto_DR_Player
             {
                 return;
             }
-            if (ActualWidth >= (1000))
+            if (ActualWidth >= 1000)
             {
 
                 SensorFormat = SensorWidth.Sec130;
@@ -633,7 +624,7 @@ namespace Moto_DR_Player
                     OxyModel.max_change(130, SensorFormat, Data_Ready);
                 }
             }
-            else if (ActualWidth >= (900))
+            else if (ActualWidth >= 900)
             {
                 SensorFormat = SensorWidth.Sec110;
                 if (Data_Ready)
@@ -645,7 +636,7 @@ namespace Moto_DR_Player
                     OxyModel.max_change(110, SensorFormat, Data_Ready);
                 }
             }
-            else if (ActualWidth >= (800))
+            else if (ActualWidth >= 800)
             {
                 SensorFormat = SensorWidth.Sec90;
                 if (Data_Ready)
@@ -657,7 +648,7 @@ namespace Moto_DR_Player
                     OxyModel.max_change(90, SensorFormat, Data_Ready);
                 }
             }
-            else if (ActualWidth >= (700))
+            else if (ActualWidth >= 700)
             {
                 SensorFormat = SensorWidth.Sec70;
                 if (Data_Ready)
@@ -669,7 +660,7 @@ namespace Moto_DR_Player
                     OxyModel.max_change(70, SensorFormat, Data_Ready);
                 }
             }
-            else if (ActualWidth >= (600))
+            else if (ActualWidth >= 600)
             {
                 SensorFormat = SensorWidth.Sec50;
                 if (Data_Ready)

@@ -176,12 +176,12 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                 GPSLG[i].Rmc_Data.Minute = 0;
                 GPSLG[i].Rmc_Data.Second = 0;
                 GPSLG[i].Rmc_Data.NSInd = (char)0;
-                GPSLG[i].Rmc_Data.Latitude = (float)0;
+                GPSLG[i].Rmc_Data.Latitude = 0;
                 GPSLG[i].Rmc_Data.EWInd = (char)0;
-                GPSLG[i].Rmc_Data.Longitude = (float)0;
-                GPSLG[i].Rmc_Data.Speed = (float)0;
-                GPSLG[i].Rmc_Data.Angle = (float)0;
-                GPSLG[i].Rmc_Data.Asltitude = (float)0;
+                GPSLG[i].Rmc_Data.Longitude = 0;
+                GPSLG[i].Rmc_Data.Speed = 0;
+                GPSLG[i].Rmc_Data.Angle = 0;
+                GPSLG[i].Rmc_Data.Asltitude = 0;
                 GPSLG[i].Rmc_Data.Year = 0;
                 GPSLG[i].Rmc_Data.Month = 0;
                 GPSLG[i].Rmc_Data.Day = 0;
@@ -408,13 +408,13 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                     this.IsEnabled = true;
                     if(IsCancel == false)
                     {
-                        MessageBox.Show((Window)GPSLogProgressWindow, Moto_DR_Player.Properties.Resources.GPSCompleted, Moto_DR_Player.Properties.Resources.GPSLog_Title,
+                        MessageBox.Show(GPSLogProgressWindow, Moto_DR_Player.Properties.Resources.GPSCompleted, Moto_DR_Player.Properties.Resources.GPSLog_Title,
                                           MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
                     else if (!GPSLogProgressWindow.IsCancel)
                     {
                         // Without a cancel, only a failed write (ret 1) lands here.
-                        MessageBox.Show((Window)GPSLogProgressWindow, Moto_DR_Player.Properties.Resources.GPSLog_SaveFailed, Moto_DR_Player.Properties.Resources.Error,
+                        MessageBox.Show(GPSLogProgressWindow, Moto_DR_Player.Properties.Resources.GPSLog_SaveFailed, Moto_DR_Player.Properties.Resources.Error,
                                           MessageBoxButton.OK, MessageBoxImage.Error);
                     }
 
@@ -542,8 +542,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                 System.IO.File.Delete(FilePath);
                 if (false == System.IO.File.Exists(FilePath))
                 {
-                    Encoding enEUC = Encoding.GetEncoding("UTF-8");
-                    using (var fileStream = new System.IO.StreamWriter(FilePath, false, enEUC))
+                    Encoding utf8Encoding = Encoding.GetEncoding("UTF-8");
+                    using (var fileStream = new System.IO.StreamWriter(FilePath, false, utf8Encoding))
                     {
                         for (LogIndex = sl.BaseIndex; LogIndex < el.BaseIndex + 1; LogIndex++)
                         {
@@ -705,8 +705,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                 System.IO.File.Delete(FilePath);
                 if (false == System.IO.File.Exists(FilePath))
                 {
-                    Encoding enEUC = Encoding.GetEncoding("UTF-8");
-                    using (var fileStream = new System.IO.StreamWriter(FilePath, false, enEUC))
+                    Encoding utf8Encoding = Encoding.GetEncoding("UTF-8");
+                    using (var fileStream = new System.IO.StreamWriter(FilePath, false, utf8Encoding))
                     {
                         string start_head = @"<?xml version=""1.0"" encoding=""UTF-8""?>
                     <kml xmlns=""http://www.opengis.net/kml/2.2"" xmlns:gx=""http://www.google.com/kml/ext/2.2"" xmlns:kml=""http://www.opengis.net/kml/2.2"" xmlns:atom=""http://www.w3.org/2005/Atom"">
@@ -814,12 +814,12 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                                     // The time strings built here are not written to the
                                                     // file. The KML path is a single LineString with no
                                                     // timestamps.
-                                                    DateTime UTCTime = trackDateTime.ToLocalTime();
-                                                    string strUTCTime = UTCTime.ToString("yyyy-MM-dd HH:mm:ss");
+                                                    DateTime localDateTime = trackDateTime.ToLocalTime();
+                                                    string strLocalTime = localDateTime.ToString("yyyy-MM-dd HH:mm:ss");
                                                 }
-                                                else if (DateTime.TryParse(FolderSelectClass.parseFileName(item.FileName), out DateTime lambda))
+                                                else if (DateTime.TryParse(FolderSelectClass.parseFileName(item.FileName), out DateTime fileNameDateTime))
                                                 {
-                                                    var ss = lambda.ToString("yyyy-MM-dd HH:mm:ss");
+                                                    var ss = fileNameDateTime.ToString("yyyy-MM-dd HH:mm:ss");
                                                 }
                                                 else
                                                 {
@@ -865,9 +865,9 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                         string startEnd = "EDR-21G";
                         // The Placemark name is the start and end day when both parse. Otherwise a
                         // fixed label is used.
-                        if (DateTime.TryParse(sl.text, out DateTime startDateTime) && DateTime.TryParse(el.text, out DateTime endtDateTime))
+                        if (DateTime.TryParse(sl.text, out DateTime startDateTime) && DateTime.TryParse(el.text, out DateTime endDateTime))
                         {
-                            startEnd = startDateTime.ToString("yyyy-MM-dd HH:mm:ss") + " - " + endtDateTime.ToString("yyyy-MM-dd HH:mm:ss");
+                            startEnd = startDateTime.ToString("yyyy-MM-dd HH:mm:ss") + " - " + endDateTime.ToString("yyyy-MM-dd HH:mm:ss");
                         }
 
                         string strWrite = "\t<Placemark>";
@@ -973,8 +973,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                 System.IO.File.Delete(FilePath);
                 if (false == System.IO.File.Exists(FilePath))
                 {
-                    Encoding enEUC = Encoding.GetEncoding("UTF-8");
-                    using (var fileStream = new System.IO.StreamWriter(FilePath, false, enEUC))
+                    Encoding utf8Encoding = Encoding.GetEncoding("UTF-8");
+                    using (var fileStream = new System.IO.StreamWriter(FilePath, false, utf8Encoding))
                     {
                         for (LogIndex = sl.BaseIndex; LogIndex < el.BaseIndex + 1; LogIndex++)
                         {
@@ -1189,13 +1189,14 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                     {
                         uint cc1 = read32_new(rBuffer, 0x14);
                         uint cc2 = read32_new(rBuffer, 0x18);
-                        uint cc3 = read32_new(rBuffer, 0x1C);
-                        uint cc4 = read32_new(rBuffer, 0x20);
+                        uint timescale = read32_new(rBuffer, 0x1C);
+                        uint duration = read32_new(rBuffer, 0x20);
 
-                        // Both cc3 and cc4 must be nonzero, with cc4 > cc3, and the block must be
-                        // at least 384 bytes. cc4 / cc3 later caps the sample count. For example,
-                        // cc4 = 600 and cc3 = 10 allows at most 60 samples.
-                        if (cc3 > 0 && cc4 > cc3 && cl >= 384)
+                        // Both timescale and duration must be nonzero, with duration > timescale,
+                        // and the block must be at least 384 bytes. duration / timescale later
+                        // caps the sample count. For example, duration = 600 and timescale = 10
+                        // allows at most 60 samples.
+                        if (timescale > 0 && duration > timescale && cl >= 384)
                         {
 
                             uint cn = read32_new(rBuffer, 8);
@@ -1213,7 +1214,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                             stream.Seek((long)pos, SeekOrigin.Begin);
                             stream.Read(rBuffer, 0, 384);
 
-                            bool Encoding = false;
+                            bool gpsInfoFlag = false;
 
                             int cx = 0;
 
@@ -1227,7 +1228,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                 byte[] ba = rBuffer.Skip(cx).Take(3).ToArray();
                                 if (gps.SequenceEqual(ba))
                                 {
-                                    Encoding = true;
+                                    gpsInfoFlag = true;
                                     break;
                                 }
                             }
@@ -1236,25 +1237,25 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                             // it. If no marker is found, cx is unused.
                             cx += 4;
 
-                            if (Encoding == true)
+                            if (gpsInfoFlag == true)
                             {
                                 cc1 = read32_new(rBuffer, cx);
                                 num = (int)read32_new(rBuffer, cx + 4);
 
                                 cx += 8;
 
-                                int cn1 = Hour;
-                                int cn2 = Minute;
-                                int cn3 = Second;
+                                int sampleHour = Hour;
+                                int sampleMinute = Minute;
+                                int sampleSecond = Second;
 
-                                int gpsCOnut = (int)(cc4 / cc3);
+                                int gpsCount = (int)(duration / timescale);
 
-                                // The count read from the file is clamped in four steps: to cc4 /
-                                // cc3, to no less than 0, to the 128 slots in GPSLG, and to the
+                                // The count read from the file is clamped in four steps: to duration /
+                                // timescale, to no less than 0, to the 128 slots in GPSLG, and to the
                                 // 8-byte entries left in the buffer.
-                                if (gpsCOnut + 1 <= num)
+                                if (gpsCount + 1 <= num)
                                 {
-                                    num = gpsCOnut;
+                                    num = gpsCount;
                                 }
 
                                 if (num < 0)
@@ -1277,7 +1278,7 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     GPSLG[i].Sensor_Data.z = 0;
                                 }
 
-                                byte[] ury = new byte[1024];
+                                byte[] recordBuffer = new byte[1024];
 
                                 bool[] bGpsDataPairFound = new bool[num];
 
@@ -1293,16 +1294,16 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                         num = i;
                                         break;
                                     }
-                                    stream.Seek((long)index, SeekOrigin.Begin);
+                                    stream.Seek(index, SeekOrigin.Begin);
 
-                                    stream.Read(ury, 0, 256);
+                                    stream.Read(recordBuffer, 0, 256);
                                     // Byte 11 is cleared before the marker compare. Only bytes
                                     // 4..10 are compared, so this clear does not affect the match.
-                                    ury[11] = 0x0;
+                                    recordBuffer[11] = 0x0;
 
                                     byte[] gpsCid = { 0x66, 0x72, 0x65, 0x65, 0x47, 0x50, 0x53 };
 
-                                    byte[] bab = ury.Skip(4).Take(7).ToArray();
+                                    byte[] bab = recordBuffer.Skip(4).Take(7).ToArray();
 
                                     // The first record whose marker does not match stops the loop.
                                     // The samples parsed so far are kept, and num is cut to them.
@@ -1314,16 +1315,16 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
 
                                     // These fields are stored little-endian, unlike the header, so
                                     // each read is byte-swapped back.
-                                    int roll = (int)read32_new(ury, 0x38);
+                                    int roll = (int)read32_new(recordBuffer, 0x38);
                                     roll = (int)swap32((uint)roll);
 
-                                    int pitch = (int)read32_new(ury, 0x3C);
+                                    int pitch = (int)read32_new(recordBuffer, 0x3C);
                                     pitch = (int)swap32((uint)pitch);
 
-                                    int yaw = (int)read32_new(ury, 0x40);
+                                    int yaw = (int)read32_new(recordBuffer, 0x40);
                                     yaw = (int)swap32((uint)yaw);
 
-                                    int gpsLen = (int)read32_new(ury, 12);
+                                    int gpsLen = (int)read32_new(recordBuffer, 12);
                                     gpsLen = (int)swap32((uint)gpsLen);
 
                                     // The record length plus 12 must stay under the 256 bytes
@@ -1337,16 +1338,14 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     // The 188 bytes from offset 68 are marshalled straight onto
                                     // RMCINFO_struct, so that struct's layout must match this
                                     // record byte for byte.
-                                    byte[] RMC = ury.Skip(68).Take(188).ToArray();
+                                    byte[] RMC = recordBuffer.Skip(68).Take(188).ToArray();
 
                                     // This buffer from AllocCoTaskMem is allocated on every
                                     // sample and freed once the struct is read.
                                     IntPtr pnt = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(byte)) * RMC.Length);
                                     Marshal.Copy(RMC, 0, pnt, RMC.Length);
 
-                                    RMCINFO_struct RmInfo = new RMCINFO_struct();
-
-                                    RmInfo = (RMCINFO_struct)Marshal.PtrToStructure(pnt, typeof(RMCINFO_struct));
+                                    RMCINFO_struct RmInfo = (RMCINFO_struct)Marshal.PtrToStructure(pnt, typeof(RMCINFO_struct));
                                     Marshal.FreeCoTaskMem(pnt);
 
                                     GPSLG[i].Rmc_Data.Status = RmInfo.Status;
@@ -1386,8 +1385,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     float decimalValuelo = (float)GpsLng % 1;
                                     double temp2 = truncatedValuelo;
                                     temp2 += (decimalValuelo * 100d / 60);
-                                    GPSLG[i].Rmc_Data.Latitude = (float)(temp1 / 1);
-                                    GPSLG[i].Rmc_Data.Longitude = (float)(temp2 / 1);
+                                    GPSLG[i].Rmc_Data.Latitude = (float)temp1;
+                                    GPSLG[i].Rmc_Data.Longitude = (float)temp2;
 
                                     GPSLG[i].Sensor_Data.x = roll;
                                     GPSLG[i].Sensor_Data.y = pitch;
@@ -1397,34 +1396,34 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                                     // It is shifted back by nine hours with wrap-around: 10
                                     // becomes 1, 9 becomes 0, and 3 becomes 18. Values 0..8 map
                                     // to 15..23.
-                                    if (cn1 >= 9)
+                                    if (sampleHour >= 9)
                                     {
-                                        GPSLG[i].Rmc_Data.Hour = cn1 - 9;
+                                        GPSLG[i].Rmc_Data.Hour = sampleHour - 9;
                                     }
                                     else
                                     {
-                                        GPSLG[i].Rmc_Data.Hour = cn1 + 15;
+                                        GPSLG[i].Rmc_Data.Hour = sampleHour + 15;
                                     }
 
                                     // Minute and second also come from the file name start time,
                                     // advanced one second per sample. The GPS record's own time
                                     // fields are overwritten here.
-                                    GPSLG[i].Rmc_Data.Minute = cn2;
-                                    GPSLG[i].Rmc_Data.Second = cn3;
+                                    GPSLG[i].Rmc_Data.Minute = sampleMinute;
+                                    GPSLG[i].Rmc_Data.Second = sampleSecond;
 
                                     // A sample with both coordinates exactly zero, after the first
                                     // one, reuses the previous sample's position, so the track
                                     // does not jump to 0,0.
                                     if(i > 0 && GPSLG[i].Rmc_Data.Latitude == 0 && GPSLG[i].Rmc_Data.Longitude == 0)
                                     {
-                                        GPSLG[i].Rmc_Data.Latitude = (float)GPSLG[i - 1].Rmc_Data.Latitude;
-                                        GPSLG[i].Rmc_Data.Longitude = (float)GPSLG[i - 1].Rmc_Data.Longitude;
+                                        GPSLG[i].Rmc_Data.Latitude = GPSLG[i - 1].Rmc_Data.Latitude;
+                                        GPSLG[i].Rmc_Data.Longitude = GPSLG[i - 1].Rmc_Data.Longitude;
                                     }
 
-                                    // Two clocks are advanced. The cn clock stamps the samples,
+                                    // Two clocks are advanced. The sample clock stamps the samples,
                                     // and the ref clock carries into the caller. Neither wraps the
                                     // hour past 23.
-                                    timeUp(ref cn1, ref cn2, ref cn3);
+                                    timeUp(ref sampleHour, ref sampleMinute, ref sampleSecond);
                                     timeUp(ref Hour, ref Minute, ref Second);
                                 }
 
@@ -1449,11 +1448,6 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
         /// </summary>
         void FixNoiseGPS(int num, GPSItem previousItem)
         {
-            // These local constants shadow the class constants with the same values. checkNoise
-            // uses the class constants, so change both together.
-            const int DISTANCE_NOISE = 10;
-            const int NUM_OF_SECOND_CHECK = 8;
-
             for (int i = 0; i < num; i++)
             {
                 if (i > 0)
@@ -1487,8 +1481,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
                     // it comes within 10 seconds of that point and lies 10 km or more away.
                     if (previousDateTime.AddSeconds(10) > thisDateTime && CalculateDistance(GPSLG[i], previousItem.lat, previousItem.lon) >= DISTANCE_NOISE)
                     {
-                        GPSLG[i].Rmc_Data.Latitude = (float)previousItem.lat;
-                        GPSLG[i].Rmc_Data.Longitude = (float)previousItem.lon;
+                        GPSLG[i].Rmc_Data.Latitude = previousItem.lat;
+                        GPSLG[i].Rmc_Data.Longitude = previousItem.lon;
                     }
                 }
                 else
@@ -1535,8 +1529,8 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
 
             if (noiseConfirmed)
             {
-                GPSLG[itemIdx].Rmc_Data.Latitude = (float)applyData.Rmc_Data.Latitude;
-                GPSLG[itemIdx].Rmc_Data.Longitude = (float)applyData.Rmc_Data.Longitude;
+                GPSLG[itemIdx].Rmc_Data.Latitude = applyData.Rmc_Data.Latitude;
+                GPSLG[itemIdx].Rmc_Data.Longitude = applyData.Rmc_Data.Longitude;
             }
         }
 
@@ -1547,18 +1541,18 @@ namespace Moto_DR_Player.MenuFuction.GPSLogSaveWindow
         /// </summary>
         double CalculateDistance(GPSDATA_LOG logNow, float previousLat, float previousLong)
         {
-            double dLat, dLon, d;
+            double dLat, dLon;
             double latDif;
             double longDif;
 
-            double Const = 6378.137;
-            dLat = ((float)logNow.Rmc_Data.Latitude - (float)previousLat) / 180.0 * Math.PI;
-            dLon = ((float)logNow.Rmc_Data.Longitude - (float)previousLong) / 180.0 * Math.PI;
+            double earthRadiusKm = 6378.137;
+            dLat = (logNow.Rmc_Data.Latitude - previousLat) / 180.0 * Math.PI;
+            dLon = (logNow.Rmc_Data.Longitude - previousLong) / 180.0 * Math.PI;
 
-            latDif = Const * dLat;
+            latDif = earthRadiusKm * dLat;
             // The longitude difference shrinks by the cosine of the current latitude. At 60°, one
             // degree of longitude counts as half of one at the equator.
-            longDif = Math.Cos((float)logNow.Rmc_Data.Latitude / 180.0 * Math.PI) * Const * dLon;
+            longDif = Math.Cos(logNow.Rmc_Data.Latitude / 180.0 * Math.PI) * earthRadiusKm * dLon;
 
             return Math.Sqrt(Math.Pow(latDif, 2) + Math.Pow(longDif, 2));
         }

@@ -194,24 +194,24 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             /// </summary>
             public bool GetFrontFileAccessName(ref string FileName, VideoType select, FileState State)
             {
-                bool Exsist = false;
+                bool exists = false;
                 string name = "";
                 switch (State)
                 {
                     case Moto_DR_Player.FileState.Booth:
                     case Moto_DR_Player.FileState.FrontOnly:
                         name = "F_";
-                        Exsist = true;
+                        exists = true;
                         break;
                     case Moto_DR_Player.FileState.RearOnly:
                         name = "R_";
-                        Exsist = false;
+                        exists = false;
                         break;
                     default:
-                        Exsist = false;
+                        exists = false;
                         break;
                 }
-                if (Exsist)
+                if (exists)
                 {
                     switch (Select)
                     {
@@ -225,15 +225,15 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                             FileName = name + this.FileNameString + "_M.mp4";
                             break;
                         default:
-                            Exsist = false;
+                            exists = false;
                             break;
                     }
-                    if (Exsist)
+                    if (exists)
                     {
                         FileName = Path.Combine(Path.GetDirectoryName(FullFilePath), FileName);
                     }
                 }
-                return Exsist;
+                return exists;
             }
             /// <summary>
             /// Mirror of GetFrontFileAccessName: only Booth and RearOnly give a path, with an "R_"
@@ -241,24 +241,24 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             /// </summary>
             public bool GetRearFileAccessName(ref string FileName, VideoType select, FileState State)
             {
-                bool Exsist = false;
+                bool exists = false;
                 string name = "";
                 switch (State)
                 {
                     case Moto_DR_Player.FileState.FrontOnly:
                         name = "F_";
-                        Exsist = false;
+                        exists = false;
                         break;
                     case Moto_DR_Player.FileState.Booth:
                     case Moto_DR_Player.FileState.RearOnly:
                         name = "R_";
-                        Exsist = true;
+                        exists = true;
                         break;
                     default:
-                        Exsist = false;
+                        exists = false;
                         break;
                 }
-                if (Exsist)
+                if (exists)
                 {
                     switch (Select)
                     {
@@ -272,15 +272,15 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                             FileName = name + this.FileNameString + "_M.mp4";
                             break;
                         default:
-                            Exsist = false;
+                            exists = false;
                             break;
                     }
-                    if (Exsist)
+                    if (exists)
                     {
                         FileName = Path.Combine(Path.GetDirectoryName(FullFilePath), FileName);
                     }
                 }
-                return Exsist;
+                return exists;
             }
             public bool GetRecTimeString(ref string FileName)
             {
@@ -615,7 +615,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             int NowClipNum = 0;
             string fn = "";
             string OutPutFilePath = "";
-            ulong Filedatalimit = 0;
+            ulong FileDataSize = 0;
             int saveFileCount = 0;
             CompositionError ErrorNo = CompositionError.ErrorNone;
             string ScanFileName = "";
@@ -646,8 +646,6 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                 if (CameraExist)
                 {
                     ScanFileName = this.StartEndList.ElementAt(CurrentReadNo).FileNameString;
-                    VideoType sel = this.StartEndList.ElementAt(CurrentReadNo).Select;
-                    FileState State = this.StartEndList.ElementAt(CurrentReadNo).State;
                     bool PathExist;
                     if (CompositionState.CompositionFrontCamera == NowState)
                     {
@@ -664,13 +662,13 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                         {
                             StorageFile sampleFile = await StorageFile.GetFileFromPathAsync(fn);
                             MediaClip clip = await MediaClip.CreateFromFileAsync(sampleFile);
-                            var items = await sampleFile.GetBasicPropertiesAsync();
-                            Filedatalimit += items.Size;
+                            var basicProperties = await sampleFile.GetBasicPropertiesAsync();
+                            FileDataSize += basicProperties.Size;
                             // 4294967296 is 4 GiB. When adding this clip's size would pass it, the
                             // clip is not added and CurrentReadNo does not advance, so the same
                             // clip is read again as the first clip of the next output file once
                             // the composition is cleared.
-                            if (4294967296 < Filedatalimit)
+                            if (4294967296 < FileDataSize)
                             {
                                 isSave = true;
                             }
@@ -729,7 +727,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                         FileSaveTranscodeFailureResults = TranscodeFailureReason.None;
                         FileSaveAsyncStatus = AsyncStatus.Started;
                         FileSaveProgress = 0;
-                        bool sms = true;
+                        bool rendering = true;
                         // GetSaveVideoPath also calls GeneratePreviewMediaStreamSource at the
                         // source frame size before rendering. When saveFileCount is above 1 it
                         // puts "-N" before the extension, so the 4 GiB splits of one pass come out
@@ -740,7 +738,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                         // compositionResult.Result blocks until the task ends and throws when it
                         // was cancelled or faulted; that exception is handled by the catch below,
                         // which marks a cancel as UserCancel and any other throw as an error.
-                        while (sms)
+                        while (rendering)
                         {
                             this.DoEvents();
                             ProgressMsgUpdate(FileSaveProgress, NowClipNum, CompletedFilenum, TotalFileNum);
@@ -763,16 +761,16 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                             if (FileSaveAsyncStatus != AsyncStatus.Started)
                             {
                                 ErrorNo = TranscodeFailureReasonToCompositionError(FileSaveTranscodeFailureResults);
-                                sms = false;
+                                rendering = false;
                             }
                         }
                         // The composition is only cleared here after a save triggered by size. A
                         // save at the end of the pass is cleared by the pass-change branch below
                         // instead.
-                        if ((ErrorNo == CompositionError.ErrorNone) && (4294967296 < Filedatalimit))
+                        if ((ErrorNo == CompositionError.ErrorNone) && (4294967296 < FileDataSize))
                         {
                             composition.Clips.Clear();
-                            Filedatalimit = 0;
+                            FileDataSize = 0;
                             NowClipNum = 0;
                             OutPutFilePath = "";
                         }
@@ -834,7 +832,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     CurrentReadNo = this.StartList.ElementAt(this.Start_File.SelectedIndex).No;
                     fn = "";
                     OutPutFilePath = "";
-                    Filedatalimit = 0;
+                    FileDataSize = 0;
                     NowClipNum = 0;
                     saveFileCount = 0;
                     if (CompositionState.CompositionRearCamera == NowState)
@@ -951,7 +949,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
 
                 cancelTokenSource = new System.Threading.CancellationTokenSource();
                 compositionResult = composition.
-                           RenderToFileAsync(file, MediaTrimmingPreference.Precise).AsTask(cancelTokenSource.Token, (IProgress<double>)progressHandler);
+                           RenderToFileAsync(file, MediaTrimmingPreference.Precise).AsTask(cancelTokenSource.Token, progressHandler);
 
                 // The render is awaited through AsAsyncAction. A cancelled or faulted task makes
                 // this await throw, so the Dispose calls below are skipped and the caller's catch
@@ -981,7 +979,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             }
             else
             {
-                ProgressPercent = (double)(NowProcNum - NowClipNum) / (double)TotalNum;
+                ProgressPercent = (double)(NowProcNum - NowClipNum) / TotalNum;
                 ProgressPercent += (double)NowClipNum / TotalNum * (SaveProgress / 100);
                 ProgressPercent *= 100;
             }
@@ -1028,7 +1026,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             End_File.SelectionChanged -= End_File_SelectionChanged;
         }
 
-        private void RegistereStartEndEvent()
+        private void RegisterStartEndEvent()
         {
             RemoveStartEndEvent();
 
@@ -1214,7 +1212,7 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
             DisplayThumbnail(task_thumb);
             _is_manual_call_changed = false;
 
-            RegistereStartEndEvent();
+            RegisterStartEndEvent();
         }
 
         private async void Start_File_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1232,11 +1230,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (StartList.ElementAt(Start_File.SelectedIndex).FrontCameraExistCheck())
                     {
                         string ImgFileName = StartList.ElementAt(Start_File.SelectedIndex).FileNameString;
-                        VideoType sel = StartList.ElementAt(Start_File.SelectedIndex).Select;
-                        FileState State = StartList.ElementAt(Start_File.SelectedIndex).State;
                         if (StartList.ElementAt(Start_File.SelectedIndex).GetFrontFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, true, Front_Start));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, true, Front_Start));
                             //フロントとリアがどっちになっていてもスタートとエンドの番号に間違いがないか確認
                             if ((End_File.SelectedIndex != -1) && (Start_File.SelectedIndex != -1) &&
                                 (StartList.ElementAt(Start_File.SelectedIndex).No + 1 != EndList.First().No))
@@ -1281,11 +1277,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (StartList.ElementAt(Start_File.SelectedIndex).RearCameraExistCheck())
                     {
                         string ImgFileName = StartList.ElementAt(Start_File.SelectedIndex).FileNameString;
-                        VideoType sel = StartList.ElementAt(Start_File.SelectedIndex).Select;
-                        FileState State = StartList.ElementAt(Start_File.SelectedIndex).State;
                         if (StartList.ElementAt(Start_File.SelectedIndex).GetRearFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, false, Rear_Start));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, false, Rear_Start));
                         }
                     }
                     else
@@ -1298,11 +1292,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (StartList.ElementAt(Start_File.SelectedIndex).FrontCameraExistCheck())
                     {
                         string ImgFileName = StartList.ElementAt(Start_File.SelectedIndex).FileNameString;
-                        VideoType sel = StartList.ElementAt(Start_File.SelectedIndex).Select;
-                        FileState State = StartList.ElementAt(Start_File.SelectedIndex).State;
                         if (StartList.ElementAt(Start_File.SelectedIndex).GetFrontFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, true, Front_Start));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, true, Front_Start));
                         }
                     }
                     else
@@ -1312,11 +1304,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (StartList.ElementAt(Start_File.SelectedIndex).RearCameraExistCheck())
                     {
                         string ImgFileName = StartList.ElementAt(Start_File.SelectedIndex).FileNameString;
-                        VideoType sel = StartList.ElementAt(Start_File.SelectedIndex).Select;
-                        FileState State = StartList.ElementAt(Start_File.SelectedIndex).State;
                         if (StartList.ElementAt(Start_File.SelectedIndex).GetRearFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, false, Rear_Start));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, false, Rear_Start));
                         }
                         else
                         {
@@ -1357,11 +1347,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (EndList.ElementAt(End_File.SelectedIndex).FrontCameraExistCheck())
                     {
                         string ImgFileName = EndList.ElementAt(End_File.SelectedIndex).FileNameString;
-                        VideoType sel = EndList.ElementAt(End_File.SelectedIndex).Select;
-                        FileState State = EndList.ElementAt(End_File.SelectedIndex).State;
                         if (EndList.ElementAt(End_File.SelectedIndex).GetFrontFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, true, Front_End));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, true, Front_End));
                             //フロントとリアがどっちになっていてもスタートとエンドの番号に間違いがないか確認
                             if ((End_File.SelectedIndex != -1) && (Start_File.SelectedIndex != -1) &&
                                 (EndList.ElementAt(End_File.SelectedIndex).No - 1 != StartList.Last().No))
@@ -1405,11 +1393,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (EndList.ElementAt(End_File.SelectedIndex).RearCameraExistCheck())
                     {
                         string ImgFileName = EndList.ElementAt(End_File.SelectedIndex).FileNameString;
-                        VideoType sel = EndList.ElementAt(End_File.SelectedIndex).Select;
-                        FileState State = EndList.ElementAt(End_File.SelectedIndex).State;
                         if (EndList.ElementAt(End_File.SelectedIndex).GetRearFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, false, Rear_End));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, false, Rear_End));
                         }
                     }
                     else
@@ -1422,11 +1408,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (EndList.ElementAt(End_File.SelectedIndex).FrontCameraExistCheck())
                     {
                         string ImgFileName = EndList.ElementAt(End_File.SelectedIndex).FileNameString;
-                        VideoType sel = EndList.ElementAt(End_File.SelectedIndex).Select;
-                        FileState State = EndList.ElementAt(End_File.SelectedIndex).State;
                         if (EndList.ElementAt(End_File.SelectedIndex).GetFrontFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, true, Front_End));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, true, Front_End));
                         }
                     }
                     else
@@ -1436,11 +1420,9 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     if (EndList.ElementAt(End_File.SelectedIndex).RearCameraExistCheck())
                     {
                         string ImgFileName = EndList.ElementAt(End_File.SelectedIndex).FileNameString;
-                        VideoType sel = EndList.ElementAt(End_File.SelectedIndex).Select;
-                        FileState State = EndList.ElementAt(End_File.SelectedIndex).State;
                         if (EndList.ElementAt(End_File.SelectedIndex).GetRearFilePath(ref ImgFileName))
                         {
-                            _task_thumb.Add(GetThumnail(ImgFileName, false, Rear_End));
+                            _task_thumb.Add(GetThumbnail(ImgFileName, false, Rear_End));
                         }
                     }
                     else
@@ -1500,7 +1482,6 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                 {
                     // With a single clip the selection is fixed at index 0, so it is left
                     // unchanged.
-                    ;
                 }
                 else
                 {
@@ -1596,19 +1577,17 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
         private async Task<System.Drawing.Size> GetVideoFrameSize(FENLEVELVideo video)
         {
             List<string> propertyKeys = new List<string>();
-            propertyKeys.Clear();
             propertyKeys.Add("System.Video.FrameRate");
             propertyKeys.Add("System.Video.FrameHeight");
             propertyKeys.Add("System.Video.FrameWidth");
             var imageProperties = await video.parseInfo.storage.Properties.RetrievePropertiesAsync(propertyKeys);
             // Reads width and height from the shell properties of the source file. A missing
-            // property makes the cast throw, so callers need their own try or catch; GetThumnail
+            // property makes the cast throw, so callers need their own try or catch; GetThumbnail
             // catches it and returns an info with no thumbnail.
-            var videoSize = new System.Drawing.Size((int)(UInt32)imageProperties["System.Video.FrameWidth"], (int)(UInt32)imageProperties["System.Video.FrameHeight"]);
-            return videoSize;
+            return new System.Drawing.Size((int)(UInt32)imageProperties["System.Video.FrameWidth"], (int)(UInt32)imageProperties["System.Video.FrameHeight"]);
         }
 
-        private async Task<MovieInfo?> GetThumnail(string File, bool is_front, System.Windows.Controls.Image? img)
+        private async Task<MovieInfo?> GetThumbnail(string File, bool is_front, System.Windows.Controls.Image? img)
         {
             MovieInfo info = new MovieInfo(File);
             try
@@ -1690,10 +1669,8 @@ namespace Moto_DR_Player.MenuFuction.MvMixWindow
                     info.ImgControl.Source = null;
                     continue;
                 }
-                // The name says height, but this value is the width/height aspect ratio passed on
-                // as the rate.
-                float height = (float)info.FrameWidth / (float)info.FrameHeight;
-                change_thumbnail_size_aspected(info.ImgControl, height);
+                float rate = (float)info.FrameWidth / info.FrameHeight;
+                change_thumbnail_size_aspected(info.ImgControl, rate);
                 info.ImgControl.Source = info.Thumbnail;
             }
         }

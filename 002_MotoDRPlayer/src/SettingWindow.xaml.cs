@@ -38,18 +38,18 @@ namespace Moto_DR_Player
         private const int DRVREC_SET_GRADE_MID             = 1;
         private const int DRVREC_SET_GRADE_LOW             = 2;
 
-        private const int DRVREC_SET_INPACT_OFF            = 0;
-        private const int DRVREC_SET_INPACT_L5             = 1;
-        private const int DRVREC_SET_INPACT_L4             = 2;
-        private const int DRVREC_SET_INPACT_L3             = 3;
-        private const int DRVREC_SET_INPACT_L2             = 4;
-        private const int DRVREC_SET_INPACT_L1             = 5;
+        private const int DRVREC_SET_IMPACT_OFF            = 0;
+        private const int DRVREC_SET_IMPACT_L5             = 1;
+        private const int DRVREC_SET_IMPACT_L4             = 2;
+        private const int DRVREC_SET_IMPACT_L3             = 3;
+        private const int DRVREC_SET_IMPACT_L2             = 4;
+        private const int DRVREC_SET_IMPACT_L1             = 5;
 
         private const int DRVREC_SET_REC_ALWAYS_ON         = 0;
         private const int DRVREC_SET_REC_ALWAYS_OFF        = 1;
 
-        private const int DRVREC_SET_REC_INPACT_ON         = 0;
-        private const int DRVREC_SET_REC_INPACT_OFF        = 1;
+        private const int DRVREC_SET_REC_IMPACT_ON         = 0;
+        private const int DRVREC_SET_REC_IMPACT_OFF        = 1;
 
         private const int DRVREC_SET_AUDIO_ON              = 0;
         private const int DRVREC_SET_AUDIO_OFF             = 1;
@@ -59,7 +59,7 @@ namespace Moto_DR_Player
         /// <summary>
         /// This initializer is always overwritten by the constructor.
         /// </summary>
-        private int m_Sensitivity = 3;
+        private int m_Sensitivity = DRVREC_SET_IMPACT_L3;
         private int m_OverWrite;
         private int m_OverWriteImpact;
         private int m_Voice;
@@ -68,7 +68,7 @@ namespace Moto_DR_Player
 
 
         /// <summary>
-        /// The defaults set here repeat FenlevelDrrSettingDefaultStting. Both have to change together.
+        /// The defaults set here repeat FenlevelDrrSettingDefaultSetting. Both have to change together.
         /// </summary>
         public SettingWindow()
         {
@@ -87,9 +87,9 @@ namespace Moto_DR_Player
             // -------------------
             m_RecSize          = DRVREC_SET_RESOLUTION_1080P;
             m_Grade            = DRVREC_SET_GRADE_HIGH;
-            m_Sensitivity      = DRVREC_SET_INPACT_L3;
+            m_Sensitivity      = DRVREC_SET_IMPACT_L3;
             m_OverWrite        = DRVREC_SET_REC_ALWAYS_ON;
-            m_OverWriteImpact  = DRVREC_SET_REC_INPACT_ON;
+            m_OverWriteImpact  = DRVREC_SET_REC_IMPACT_ON;
             m_Voice            = DRVREC_SET_AUDIO_ON;
         }
 
@@ -156,8 +156,8 @@ namespace Moto_DR_Player
                 // the defaults.
                 if (File.Exists(FilePath))
                 {
-                    Encoding sjisEncoding = Encoding.GetEncoding("UTF-8");
-                    StreamReader sr = new StreamReader(FilePath, sjisEncoding);
+                    Encoding utf8Encoding = Encoding.GetEncoding("UTF-8");
+                    StreamReader sr = new StreamReader(FilePath, utf8Encoding);
 
                     while (!sr.EndOfStream)
                     {
@@ -221,7 +221,7 @@ namespace Moto_DR_Player
 
                             string sData = diTextContent.Substring(11, (diTextContent.Length - 11));
 
-                            if (("27.5fps") == sData)
+                            if ("27.5fps" == sData)
                             {
                                 bRet = false;
                             }
@@ -232,7 +232,7 @@ namespace Moto_DR_Player
                             bRet = true;
 
                             // 13 is the length of "IMPACT_LEVEL ". The Impact table runs OFF, L5
-                            // to L1, so "L3" gives index 3, the same as DRVREC_SET_INPACT_L3 and
+                            // to L1, so "L3" gives index 3, the same as DRVREC_SET_IMPACT_L3 and
                             // the Tag of the L3 button.
                             string sData = diTextContent.Substring(13, (diTextContent.Length - 13));
 
@@ -240,7 +240,7 @@ namespace Moto_DR_Player
                             {
                                 if (Impact[nImpact] == sData)
                                 {
-                                    flags |= 0x4;          // Impack flag ON
+                                    flags |= 0x4;          // Impact flag ON
 
                                     m_Sensitivity = nImpact;
 
@@ -304,18 +304,18 @@ namespace Moto_DR_Player
                             else if (sData == "EVENT OFF")
                             {
                                 /* EVENT LOOPING OFF */
-                                flags |= 0x10;          // Impack Looping flag
+                                flags |= 0x10;          // Impact Looping flag
 
                                 bRet = false;
-                                    m_OverWriteImpact = DRVREC_SET_REC_INPACT_OFF;
+                                    m_OverWriteImpact = DRVREC_SET_REC_IMPACT_OFF;
                             }
                             else if (sData == "EVENT ON")
                             {
-                                flags |= 0x10;          // Impack Looping flag
+                                flags |= 0x10;          // Impact Looping flag
 
                                 bRet = false;
 
-                                    m_OverWriteImpact = DRVREC_SET_REC_INPACT_ON;
+                                    m_OverWriteImpact = DRVREC_SET_REC_IMPACT_ON;
                             }
                             else
                             {
@@ -373,16 +373,16 @@ namespace Moto_DR_Player
         //
         //  Other        : none
         //
-        private void FenlevelDrrSettingDefaultStting()
+        private void FenlevelDrrSettingDefaultSetting()
         {
             // -------------------
             // Default setting
             // -------------------
             m_RecSize          = DRVREC_SET_RESOLUTION_1080P;
             m_Grade            = DRVREC_SET_GRADE_HIGH;
-            m_Sensitivity      = DRVREC_SET_INPACT_L3;
+            m_Sensitivity      = DRVREC_SET_IMPACT_L3;
             m_OverWrite        = DRVREC_SET_REC_ALWAYS_ON;
-            m_OverWriteImpact  = DRVREC_SET_REC_INPACT_ON;
+            m_OverWriteImpact  = DRVREC_SET_REC_IMPACT_ON;
             m_Voice            = DRVREC_SET_AUDIO_ON;
         }
 
@@ -615,7 +615,6 @@ namespace Moto_DR_Player
             {
                 // File open
                 String FilePath = GetFenlevelDrrSettingFilePath();
-                Encoding encoding = Encoding.GetEncoding("UTF-8");
 
                 // Each line ends with CR LF. StreamReader.ReadLine strips this pair when the file
                 // is read back.
@@ -823,7 +822,7 @@ namespace Moto_DR_Player
             if (ReadFenlevelDrrSettingFile() == true)
             {
                 // Apply default settings
-                FenlevelDrrSettingDefaultStting();
+                FenlevelDrrSettingDefaultSetting();
             }
 
             // The buttons are recoloured from the m_ values. FindVisualChildren only finds them
@@ -938,13 +937,13 @@ namespace Moto_DR_Player
                 switch (nSelectNo)
                 {
                     case 0 :
-                        m_RecSize = 0;
+                        m_RecSize = DRVREC_SET_RESOLUTION_1080P;
                         break;
                    case 1 :
-                        m_RecSize = 1;
+                        m_RecSize = DRVREC_SET_RESOLUTION_720P;
                         break;
                     default :
-                        m_RecSize = 2;
+                        m_RecSize = DRVREC_SET_RESOLUTION_VGA;
                         break;
                 }
             }
@@ -991,13 +990,13 @@ namespace Moto_DR_Player
                 switch (nSelectNo)
                 {
                     case 0 :
-                        m_Grade = 0;
+                        m_Grade = DRVREC_SET_GRADE_HIGH;
                         break;
                    case 1 :
-                        m_Grade = 1;
+                        m_Grade = DRVREC_SET_GRADE_MID;
                         break;
                     default :
-                        m_Grade = 2;
+                        m_Grade = DRVREC_SET_GRADE_LOW;
                         break;
                 }
             }
@@ -1044,22 +1043,22 @@ namespace Moto_DR_Player
                 switch (nSelectNo)
                 {
                     case 0 :
-                        m_Sensitivity = 0;
+                        m_Sensitivity = DRVREC_SET_IMPACT_OFF;
                         break;
                    case 1 :
-                        m_Sensitivity = 1;
+                        m_Sensitivity = DRVREC_SET_IMPACT_L5;
                         break;
                     case 2 :
-                        m_Sensitivity = 2;
+                        m_Sensitivity = DRVREC_SET_IMPACT_L4;
                         break;
                     case 3 :
-                        m_Sensitivity = 3;
+                        m_Sensitivity = DRVREC_SET_IMPACT_L3;
                         break;
                     case 4 :
-                        m_Sensitivity = 4;
+                        m_Sensitivity = DRVREC_SET_IMPACT_L2;
                         break;
                     default :
-                        m_Sensitivity = 5;
+                        m_Sensitivity = DRVREC_SET_IMPACT_L1;
                         break;
                 }
             }
@@ -1105,11 +1104,11 @@ namespace Moto_DR_Player
             {
                 if (nSelectNo == 0)
                 {
-                    m_OverWrite = 0;
+                    m_OverWrite = DRVREC_SET_REC_ALWAYS_ON;
                 }
                 else
                 {
-                    m_OverWrite = 1;
+                    m_OverWrite = DRVREC_SET_REC_ALWAYS_OFF;
                 }
             }
         }
@@ -1154,11 +1153,11 @@ namespace Moto_DR_Player
             {
                 if (nSelectNo == 0)
                 {
-                    m_OverWriteImpact = 0;
+                    m_OverWriteImpact = DRVREC_SET_REC_IMPACT_ON;
                 }
                 else
                 {
-                    m_OverWriteImpact = 1;
+                    m_OverWriteImpact = DRVREC_SET_REC_IMPACT_OFF;
                 }
             }
         }
@@ -1203,11 +1202,11 @@ namespace Moto_DR_Player
             {
                 if (nSelectNo == 0)
                 {
-                    m_Voice = 0;
+                    m_Voice = DRVREC_SET_AUDIO_ON;
                 }
                 else
                 {
-                    m_Voice = 1;
+                    m_Voice = DRVREC_SET_AUDIO_OFF;
                 }
             }
         }

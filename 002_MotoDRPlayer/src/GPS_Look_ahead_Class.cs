@@ -23,7 +23,7 @@ namespace Moto_DR_Player
         /// 65535 + 1 = 65536 is the fixed record count of the trace log file. The log is kept at
         /// exactly that many GPSLOG records.
         /// </summary>
-        int m_GPSTraceMask = (65535);
+        int m_GPSTraceMask = 65535;
 
         public int m_Hour;  //始動時間
         public int m_Minute;
@@ -159,7 +159,7 @@ namespace Moto_DR_Player
 
                         // The movie header region is read as 384 bytes from byte_offset, so at
                         // least that much must remain in the file.
-                        if (byte_offset >= ((ulong)fs.Length - (384)))
+                        if (byte_offset >= ((ulong)fs.Length - 384))
                         {
                             throw (new Exception("Read byte error"));
                         }
@@ -253,7 +253,7 @@ namespace Moto_DR_Player
                             File.Delete(logFilepath_ch);
 
                             int byte_cnt = Marshal.SizeOf(gpsLog);
-                            Byte[] bin = new Byte[(byte_cnt)];
+                            Byte[] bin = new Byte[byte_cnt];
                             //構造体からバイト配列へ
                             GCHandle h = GCHandle.Alloc(bin, GCHandleType.Pinned);
                             Marshal.StructureToPtr(gpsLog, h.AddrOfPinnedObject(), false);
@@ -263,7 +263,7 @@ namespace Moto_DR_Player
                             using BinaryWriter bwOut_ch = new BinaryWriter(fsOut_ch);
 
                             using FileStream fsIn = new FileStream(logFilepath, FileMode.Open);
-                            using BinaryReader bwIn = new BinaryReader(fsIn);
+                            using BinaryReader brIn = new BinaryReader(fsIn);
 
                             // end_pos counts whole records, and start_pos is the first of the last
                             // 65536. The reader starts at start_pos, so the loop copies the last
@@ -273,11 +273,11 @@ namespace Moto_DR_Player
                             fsIn.Seek((long)start_pos * log_byte, SeekOrigin.Begin);
                             for (int i = start_pos; i < start_pos + (m_GPSTraceMask + 1); i++)
                             {
-                                bwIn.Read(bin, 0, (int)(byte_cnt));
+                                brIn.Read(bin, 0, byte_cnt);
                                 bwOut_ch.Write(bin);
                             }
 
-                            bwIn.Close();
+                            brIn.Close();
                             fsIn.Close();
                             bwOut_ch.Close();
                             fsOut_ch.Close();
@@ -291,7 +291,7 @@ namespace Moto_DR_Player
                         else
                         {
                             int byte_cnt = Marshal.SizeOf(gpsLog);
-                            Byte[] bin = new Byte[(byte_cnt)];
+                            Byte[] bin = new Byte[byte_cnt];
                             //構造体からバイト配列へ
                             GCHandle h = GCHandle.Alloc(bin, GCHandleType.Pinned);
                             Marshal.StructureToPtr(gpsLog, h.AddrOfPinnedObject(), false);
@@ -318,7 +318,7 @@ namespace Moto_DR_Player
                     using BinaryWriter bwOut = new BinaryWriter(fsOut);
 
                     int byte_cnt = Marshal.SizeOf(gpsLog);
-                    Byte[] bin = new Byte[(byte_cnt)];
+                    Byte[] bin = new Byte[byte_cnt];
                     //構造体からバイト配列へ
                     GCHandle h = GCHandle.Alloc(bin, GCHandleType.Pinned);
                     Marshal.StructureToPtr(gpsLog, h.AddrOfPinnedObject(), false);
@@ -359,11 +359,11 @@ namespace Moto_DR_Player
             bool findHeadInfo = true;
             // Each file owns 45 slots, starting after a 70-slot lead-in. File i begins at slot
             // i*45 + 70.
-            int offset = fileIndex * 45;
+            int offset = fileIndex * EDR_Const.GSENSOR_FIXED_COUNT;
 
             //read up down
-            int read_up = fileIndex - (int)Math.Floor((double)3.5);
-            int read_down = fileIndex + (int)Math.Ceiling((double)3.5);
+            int read_up = fileIndex - (int)Math.Floor(3.5);
+            int read_down = fileIndex + (int)Math.Ceiling(3.5);
 
             if (m_PlayLast_Index > 0)
             {
@@ -416,11 +416,11 @@ namespace Moto_DR_Player
 
                     timeDown(ref m_Hour, ref m_Minute, ref m_Second);
                     timeDown(ref m_Hour, ref m_Minute, ref m_Second);
-                    offset_time_fill(70, m_Hour, m_Minute, m_Second);
+                    offset_time_fill(EDR_Const.SensorOffset, m_Hour, m_Minute, m_Second);
                 }
 
                 // Slots already filled are skipped, so files already loaded are not re-read.
-                if (m_GPS_SENSOR_DATA.Dataavailable[i * 45 + 70] == false)
+                if (m_GPS_SENSOR_DATA.Dataavailable[i * EDR_Const.GSENSOR_FIXED_COUNT + EDR_Const.SensorOffset] == false)
                 {
                     string sFrontMovie, sTargetMovie;
                     lsData = this.FileInfo_Get(i);
@@ -467,7 +467,7 @@ namespace Moto_DR_Player
                             m_Duration = 0;
                         }
 
-                        offset = i * 45 + 70;
+                        offset = i * EDR_Const.GSENSOR_FIXED_COUNT + EDR_Const.SensorOffset;
 
                         // On success, offset is advanced past the slots written. updIndex
                         // therefore marks the end of this file's data.
@@ -537,7 +537,7 @@ namespace Moto_DR_Player
                         // Up to 3 following files are checked for an empty first slot.
                         // GetNext_FileIndex stops at m_PlayLast_Index, so near the end the same
                         // index may repeat.
-                        if (m_GPS_SENSOR_DATA.Dataavailable[fileIndex * 45 + 70] == false)
+                        if (m_GPS_SENSOR_DATA.Dataavailable[fileIndex * EDR_Const.GSENSOR_FIXED_COUNT + EDR_Const.SensorOffset] == false)
                         {
                             findEmpty = true;
                             break;
@@ -594,10 +594,8 @@ namespace Moto_DR_Player
                                 m_Duration = 0;
                             }
 
-                            int e = fileIndex;
-
-                            e = e * 45 + 70;
-                            ret = GpsSensorData_Get(sTargetMovie, fileIndex, ref e, ref m_Hour, ref m_Minute, ref m_Second);
+                            int offset = fileIndex * EDR_Const.GSENSOR_FIXED_COUNT + EDR_Const.SensorOffset;
+                            ret = GpsSensorData_Get(sTargetMovie, fileIndex, ref offset, ref m_Hour, ref m_Minute, ref m_Second);
                             if (ret == 0)
                             {
                                 lsData.TimeScale = m_Timescale;
@@ -607,7 +605,7 @@ namespace Moto_DR_Player
                                 {
                                     // As in ExecuteStart, the 71 slots from the end of the written
                                     // data are filled with advancing times.
-                                    GpsSensor_Clear(e, e + 70, m_Hour, m_Minute, m_Second);
+                                    GpsSensor_Clear(offset, offset + 70, m_Hour, m_Minute, m_Second);
                                     executeCount = 0;
                                     ret = 0;
                                     break;
@@ -641,8 +639,7 @@ namespace Moto_DR_Player
         //--------------------------------------------------------------
         private int GetNext_FileIndex(int FIndex)
         {
-            int ret_index = 0;
-            ret_index = FIndex;
+            int ret_index = FIndex;
 
             // The result is clamped so it never goes past m_PlayLast_Index. It may equal it, and
             // FileInfo_Get accepts that value.
@@ -796,7 +793,7 @@ namespace Moto_DR_Player
             begin_m = Minute;
             begin_s = Second;
 
-            if (end_index == (-1))
+            if (end_index == -1)
             {
                 // A full reset replaces every GPSDATA object and marks every slot unavailable.
                 // start_index is ignored in this case.
@@ -968,9 +965,9 @@ namespace Moto_DR_Player
                             //"GPSlog"チャンクから、フレームレート分のGPSデータを読み取る
                             n = n + 8;
 
-                            int gpsYUP = Hour;
-                            int gpsYUM = Minute;
-                            int gpsYUS = Second;
+                            int sampleHour = Hour;
+                            int sampleMinute = Minute;
+                            int sampleSecond = Second;
 
                             // The entry count is capped to the whole seconds of video, duration /
                             // timescale. For example, 90000/1000 gives 90. A zero timescale (no
@@ -984,7 +981,7 @@ namespace Moto_DR_Player
 
                             // All slots are first marked available with zero G values. An early
                             // break below then still leaves the rest of the range marked filled.
-                            for (int i = 0; i < (int)indexCount; i++)
+                            for (int i = 0; i < indexCount; i++)
                             {
                                 m_GPS_SENSOR_DATA.GPS[index + i].Sensor_Data.x = 0;
                                 m_GPS_SENSOR_DATA.GPS[index + i].Sensor_Data.y = 0;
@@ -993,14 +990,14 @@ namespace Moto_DR_Player
                             }
 
                             byte[] getSensorBytes = new byte[0x400];
-                            for (int i = 0; i < (int)indexCount; i++)
+                            for (int i = 0; i < indexCount; i++)
                             {
                                 DoEvents();
 
                                 m_GPS_SENSOR_DATA.FileIndex[index + i] = FileIndex;
                                 m_GPS_SENSOR_DATA.MapOut[index + i] = false;
                                 int gIndx = (int)read32_new(buf, n + (i * 8));
-                                fs.Seek((Int64)gIndx, SeekOrigin.Begin);
+                                fs.Seek(gIndx, SeekOrigin.Begin);
                                 fs.Read(getSensorBytes, 0, 256);
 
                                 // Byte 11 is zeroed before the compare, but the compare covers
@@ -1038,8 +1035,7 @@ namespace Moto_DR_Player
                                 IntPtr structureObj = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(byte)) * rmcBinary.Length);
                                 Marshal.Copy(rmcBinary, 0, structureObj, rmcBinary.Length);
 
-                                RMCINFO_struct rmcInfo = new RMCINFO_struct();
-                                rmcInfo = (RMCINFO_struct)Marshal.PtrToStructure(structureObj, typeof(RMCINFO_struct));
+                                RMCINFO_struct rmcInfo = (RMCINFO_struct)Marshal.PtrToStructure(structureObj, typeof(RMCINFO_struct));
                                 Marshal.FreeCoTaskMem(structureObj);
 
                                 m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Status = rmcInfo.Status;
@@ -1067,23 +1063,23 @@ namespace Moto_DR_Player
                                 // The stored hour is the filename hour minus 9, wrapping below 0
                                 // to hour + 15. For example, 03 becomes 18 and 09 becomes 0. The
                                 // text label keeps the unshifted time.
-                                if (gpsYUP >= 9)
+                                if (sampleHour >= 9)
                                 {
-                                    m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Hour = gpsYUP - 9;
+                                    m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Hour = sampleHour - 9;
                                 }
                                 else
                                 {
-                                    m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Hour = gpsYUP + (24 - 9);
+                                    m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Hour = sampleHour + (24 - 9);
                                 }
-                                m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Minute = gpsYUM;
-                                m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Second = gpsYUS;
+                                m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Minute = sampleMinute;
+                                m_GPS_SENSOR_DATA.GPS[index + i].Rmc_Data.Second = sampleSecond;
 
-                                m_GPS_SENSOR_DATA.GPS[index + i].AxisX = string.Format("{0:00}", gpsYUP) + ":" + 
-                                    string.Format("{0:00}", gpsYUM) + ":" +
-                                    string.Format("{0:00}", gpsYUS);
+                                m_GPS_SENSOR_DATA.GPS[index + i].AxisX = string.Format("{0:00}", sampleHour) + ":" + 
+                                    string.Format("{0:00}", sampleMinute) + ":" +
+                                    string.Format("{0:00}", sampleSecond);
 
 
-                                timeUp(ref gpsYUP, ref gpsYUM, ref gpsYUS);
+                                timeUp(ref sampleHour, ref sampleMinute, ref sampleSecond);
                                 // The caller's time moves in step, so after return it holds the
                                 // time just past the last entry.
                                 timeUp(ref Hour, ref Minute, ref Second);
@@ -1092,7 +1088,7 @@ namespace Moto_DR_Player
 
                             // index comes back advanced by the full indexCount even if the loop
                             // broke early.
-                            index = index + (int)indexCount;
+                            index = index + indexCount;
                             ret = 0;
                         }
 

@@ -329,7 +329,7 @@ namespace Moto_DR_Player
                     listVideo.SelectedIndex = clip;
                 }
             }
-            int slot = clip * 45 + 70 + (int)second;
+            int slot = clip * EDR_Const.GSENSOR_FIXED_COUNT + EDR_Const.SensorOffset + (int)second;
             if (slot == lastSlot)
             {
                 return;
@@ -352,7 +352,7 @@ namespace Moto_DR_Player
             {
                 mapViewer.webView.NavigationCompleted -= done;
                 mapViewer.NextNonPoly = true;
-                for (int i = 70; i <= lastSlot; i++)
+                for (int i = EDR_Const.SensorOffset; i <= lastSlot; i++)
                 {
                     mapViewer.MapUpdate(i, false);
                 }

@@ -452,7 +452,7 @@ namespace  Moto_DR_Player
                 // Only indices where this remainder is 0 run the look-ahead: 25, 70, 115, 160 and
                 // so on. C# % keeps the sign, so -45 % 45 is 0. At other indices, a zero previous
                 // fix falls through to the distance check against (0, 0).
-                if ((index - 70) % 45 == 0)
+                if ((index - EDR_Const.SensorOffset) % EDR_Const.GSENSOR_FIXED_COUNT == 0)
                 {
                     int nNoiseCnt = 0;
                     // Checks up to 9 following fixes. On the sixth one lying at least 10 from the

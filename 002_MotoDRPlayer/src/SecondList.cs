@@ -18,9 +18,9 @@ namespace Moto_DR_Player
         /// </summary>
         public int CompareTo(object obj)
         {
-            SecondList metric = obj as SecondList;
+            SecondList other = obj as SecondList;
             // A non-null text always sorts after a null one.
-            return text.CompareTo(metric.text);
+            return text.CompareTo(other.text);
         }
 
         public string FullFilePath { get; set; }
